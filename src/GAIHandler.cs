@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no members, so instances hold no state.
+/// </summary>
+public class GAIHandler
+{	
+}
