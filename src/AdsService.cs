@@ -17,7 +17,7 @@ public class AdsService : MonoBehaviour
 
 	void Awake()
 	{
-        Advertisement.Initialize(AdsId);
+        UnityEngine.Advertisements.Advertisement.Initialize(AdsId);
 
         // LocaleList shares this Locales list, so changes made here are seen through it.
         AssetsCore.Marketplace.CheckLoad(() => {
@@ -77,7 +77,7 @@ public class AdsService : MonoBehaviour
     public static void Show()
     {
 		// Does nothing unless an ad is ready and ads are on.
-		if (Advertisement.IsReady() && ShowAds)
-			Advertisement.Show();
+		if (UnityEngine.Advertisements.Advertisement.IsReady() && ShowAds)
+			UnityEngine.Advertisements.Advertisement.Show();
     }
 }

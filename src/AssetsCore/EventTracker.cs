@@ -9,7 +9,7 @@ namespace AssetsCore
 	/// </summary>
 	public static class EventTracker
 	{
-		private static List<IEventTracker> impl = new List<IEventTracker>();
+		private static List<IEventTracker> impl = new List<IEventTracker> { new AppMetricaTracker() };
 
 		public static void Log (string eventName)
 		{
@@ -30,14 +30,11 @@ namespace AssetsCore
 				Debug.LogError ("EventTracker implementation not found");
 		}
 
-		/// <summary>
-		/// Logs through the plain Log call, so trackers receive no timed flag.
-		/// </summary>
 		public static void LogTimed(string eventName)
 		{
 			if (impl.Count > 0) {
 				foreach (IEventTracker n in impl)
-					n.Log (eventName);
+					n.LogTimed (eventName);
 				
 			} else
 				Debug.LogError ("EventTracker implementation not found");
