@@ -515,29 +515,28 @@ public class CarEngine : MonoBehaviour {
 	private IEnumerator StartingEngineVibration() 
 	{
 		yield return new WaitForSeconds(_startingEngineVibrationPeriod);
-		// Both phases use _engineVibrationForce; _startingEngineVibrationForce is not read here.
-		if (rigidbody) 
+		if (rigidbody != null || rigidbody2D != null) 
 		{
 			if(_2D)
 			{
-				_2DrigidbodyDrag.AddForce(new Vector2(0f, _engineVibrationForce));
+				_2DrigidbodyDrag.AddForce(new Vector2(0f, _startingEngineVibrationForce));
 			}	
 			else
 			{
-				_rigidbodyDrag.AddForce(0, _engineVibrationForce, 0);
+				_rigidbodyDrag.AddForce(0, _startingEngineVibrationForce, 0);
 			}
 		}
 		
 		yield return new WaitForSeconds(_startingEngineVibrationPeriod);
-		if (rigidbody) 
+		if (rigidbody != null || rigidbody2D != null) 
 		{
 			if(_2D)
 			{
-				_2DrigidbodyDrag.AddForce(new Vector2(0f, -_engineVibrationForce));   
+				_2DrigidbodyDrag.AddForce(new Vector2(0f, -_startingEngineVibrationForce));   
 			}	
 			else 
 			{
-				_rigidbodyDrag.AddForce(0, -_engineVibrationForce, 0);
+				_rigidbodyDrag.AddForce(0, -_startingEngineVibrationForce, 0);
 			}
 		}
 	}
@@ -665,7 +664,8 @@ public class CarEngine : MonoBehaviour {
 		else
 		{
 		_keyTimer = 0f;
-		if (!_isWorked && _startingTry)
+		// A crank by touch (_picked) is ended by StartEngineFailure when the touch is released.
+		if (!_isWorked && _startingTry && !_picked)
 			{
 				StopCoroutine("StartingEngineVibration");
 				_startingTry = false;

@@ -7,8 +7,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts a new world: the engine is reset and the game's static event subscriptions are dropped, as a new
-/// run of the player starts with none.
+/// Each test starts a new world: the engine is reset and the game's static events drop the handlers of objects that are
+/// gone.
 /// </summary>
 public abstract class EngineTest : IDisposable
 {
@@ -18,7 +18,8 @@ public abstract class EngineTest : IDisposable
         Engine.Console = null;
         foreach (var type in typeof(CarEngine).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
             foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType) && f.GetValue(null) is Delegate d)
+                    f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object o) || o).ToArray()));
         UnityEngine.Advertisements.Advertisement.Reset();
         AppMetrica.Instance.Events.Clear();
     }
