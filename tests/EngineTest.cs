@@ -15,7 +15,7 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         Engine.Reset();
-        Engine.Console = null;
+        Engine.Console = System.Environment.GetEnvironmentVariable("ENGINE_LOG") is string log ? s => System.IO.File.AppendAllText(log, s + "\n") : null;
         foreach (var type in typeof(CarEngine).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
             foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType) && f.GetValue(null) is Delegate d)

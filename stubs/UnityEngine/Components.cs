@@ -38,7 +38,7 @@ namespace UnityEngine
         public readonly List<AudioClip> Played = new List<AudioClip>();
         /// <summary>Raised when this source starts or stops a clip; the host's console uses it.</summary>
         public static Action<AudioSource, AudioClip, bool> OnSound;
-        public bool isPlaying => clip != null && Time.time >= _startedAt && (loop || Time.time < _startedAt + clip.length / Math.Max(Math.Abs(pitch), 0.01f));
+        public bool isPlaying => !float.IsNegativeInfinity(_startedAt) && clip != null && Time.time >= _startedAt && (loop || Time.time < _startedAt + clip.length / Math.Max(Math.Abs(pitch), 0.01f));
         public float time => isPlaying ? Time.time - _startedAt : 0;
         public void Play() { _startedAt = Time.time; if (clip != null) { Played.Add(clip); OnSound?.Invoke(this, clip, true); } }
         public void Play(ulong delay) => Play();
