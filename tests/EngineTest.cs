@@ -20,6 +20,9 @@ public abstract class EngineTest : IDisposable
             foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType) && f.GetValue(null) is Delegate d)
                     f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object o) || o).ToArray()));
+        // The game's plain singletons start anew, as in a new run of the player.
+        foreach (var type in new[] { typeof(SceneMessenger), typeof(SceneManager), typeof(HandController) })
+            type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         UnityEngine.Advertisements.Advertisement.Reset();
         AppMetrica.Instance.Events.Clear();
     }
@@ -64,6 +67,29 @@ public abstract class EngineTest : IDisposable
     {
         Vector2 from = Input.mousePosition, to = Screen(world);
         for (int i = 1; i <= frames; i++) { Engine.Pointer(Vector2.Lerp(from, to, (float)i / frames), true); Engine.Step(); }
+    }
+
+    static StudioServer.Server _server;
+    /// <summary>The studio server stand-in, made the HTTP proxy so the game's host names reach it.</summary>
+    protected static StudioServer.Server Server
+    {
+        get
+        {
+            if (_server == null)
+            {
+                _server = new StudioServer.Server();
+                System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(_server.ProxyAddress);
+            }
+            return _server;
+        }
+    }
+
+    /// <summary>Steps frames until the condition holds (background downloads take real time).</summary>
+    protected static void StepUntil(Func<bool> done, float seconds = 10)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds) { Engine.Step(); System.Threading.Thread.Sleep(1); }
+        Assert.True(done(), "timed out");
     }
 
     protected static bool Logged(string kind, string text) => Engine.Log.Any(l => l.kind == kind && l.message.Contains(text));
