@@ -37,8 +37,8 @@ public class MathUnlocker : MonoBehaviour
 	private void Show(SceneMessage message)
 	{
 		_sender = message.Sender;
-		NewSum();
 		_window.SetActive(true);
+		NewSum();
 	}
 
 	private void NewSum()
