@@ -139,13 +139,15 @@ namespace UnityEngine
             foreach (var g in GetComponentsInChildren<Transform>()) g.gameObject.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
         }
 
+        /// <summary>An active object by name, or by a path "A/B" below any object A ("/A/B": A is a root).</summary>
         public static GameObject Find(string name)
         {
             if (name.Contains('/'))
             {
+                bool rooted = name.StartsWith("/");
                 var parts = name.TrimStart('/').Split('/', 2);
-                foreach (var root in Engine.Objects.Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
-                    if (root.transform.Find(parts[1]) is Transform t && t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                foreach (var top in Engine.Objects.Where(g => g.name == parts[0] && g.activeInHierarchy && (!rooted || g.transform.parent == null)).ToArray())
+                    if (top.transform.Find(parts[1]) is Transform t && t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 return null;
             }
             return Engine.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
