@@ -1,0 +1,238 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class DragAttachTests : EngineTest
+{
+    [Fact]
+    public void D1_OneFingerDragsATaggedBodyThroughAJointedDragger()
+    {
+        GameObject box = null, heavy = null, pinned = null;
+        EasyTouchDrag drag = null;
+        Engine.Build(() =>
+        {
+            MainCamera();
+            drag = Obj("Drag").AddComponent<EasyTouchDrag>().Set("_forTag", "Box").Set("_fixUpDrag", 1f);
+            box = Obj("Box", new Vector3(-2, 0, 0), typeof(Rigidbody), typeof(BoxCollider));
+            box.tag = "Box";
+            heavy = Obj("Other", new Vector3(2, 0, 0), typeof(Rigidbody), typeof(BoxCollider));
+            pinned = Obj("Pinned", new Vector3(0, -3, 0), typeof(Rigidbody), typeof(BoxCollider), typeof(DragAxisFixer));
+            pinned.tag = "Box";
+            pinned.GetComponent<DragAxisFixer>().XAxisFixed = true;
+        });
+        GameObject started = null, finished = null;
+        EasyTouchDrag.OnDragStart += g => started = g;
+        EasyTouchDrag.OnDragFinish += g => finished = g;
+
+        Press(box.transform.position);
+        Assert.Same(box, started);
+        DragTo(new Vector3(0, 3, 0), 20);
+        Engine.Step(5);
+        Assert.Equal(0f, box.transform.position.x, 1);
+        Assert.Equal(1f, box.transform.position.y, 1); // held within one unit of where the drag began
+        SceneMessenger.Instance.Send("ChangeSpring", null, 50f);
+        Assert.Equal(50f, drag.Dragger.GetComponent<ConfigurableJoint>().xDrive.positionSpring);
+        Release();
+        Assert.Same(box, finished);
+        var rest = box.transform.position;
+        DragTo(new Vector3(-3, 0, 0));
+        Assert.Equal(rest, box.transform.position);
+
+        started = null;
+        Tap(heavy.transform.position);
+        box.rigidbody.isKinematic = true;
+        Tap(box.transform.position);
+        Assert.Null(started);
+
+        Press(pinned.transform.position);
+        DragTo(new Vector3(3, -2.5f, 0));
+        Engine.Step(3);
+        Assert.Equal(0f, pinned.transform.position.x, 2);
+        SceneMessenger.Instance.Send("DropBody");
+        Assert.Same(pinned, finished);
+        Assert.Null(EasyTouchDrag.ConnectedBody);
+    }
+
+    [Fact]
+    public void D2_TheDragIn2DRestoresDragAndGravity()
+    {
+        GameObject ball = null;
+        EasyTouchDrag2D drag = null;
+        Engine.Build(() =>
+        {
+            MainCamera();
+            drag = Obj("Drag").AddComponent<EasyTouchDrag2D>().Set("_forTag", "Ball").Set("_drag", 5f).Set("_garavityScale", 0f);
+            ball = Obj("Ball", new Vector3(-2, 0, 0), typeof(Rigidbody2D), typeof(CircleCollider2D));
+            ball.tag = "Ball";
+            ball.rigidbody2D.drag = 0.3f;
+        });
+        Press(ball.transform.position + new Vector3(0.2f, 0, 0));
+        Assert.Equal(5f, ball.rigidbody2D.drag);
+        Assert.Equal(0f, ball.rigidbody2D.gravityScale);
+        DragTo(new Vector3(1.2f, 1, 0), 20);
+        Engine.Step(30);
+        Assert.Equal(1f, ball.transform.position.x, 1);
+        Assert.Equal(1f, ball.transform.position.y, 1);
+        Release();
+        Assert.Equal(0.3f, ball.rigidbody2D.drag);
+        Assert.Equal(1f, ball.rigidbody2D.gravityScale);
+
+        drag.Set("_carDrag", true);
+        var at = ball.transform.position;
+        Press(at);
+        DragTo(at + new Vector3(0.2f, 0, 0), 5); // within 0.4 of the start the car is let go
+        Engine.Step(5);
+        Assert.Equal(at.x, ball.transform.position.x, 3);
+        Release();
+    }
+
+    GameObject _item, _slot, _base;
+
+    void Slot(System.Type attractorType)
+    {
+        Engine.Build(() =>
+        {
+            MainCamera().GetComponent<EasyTouch>().pickableLayers = ~(1 << 8);
+            _base = Obj("Truck", new Vector3(2, -2, 0), typeof(Rigidbody));
+            _base.rigidbody.isKinematic = true;
+            _item = Obj("Ladder", new Vector3(-3, 0, 0), typeof(Rigidbody), typeof(BoxCollider));
+            _item.rigidbody.isKinematic = true;
+            var attracted = _item.AddComponent<AttractedObject>();
+            attracted.AnchorPoint = _item.transform;
+            attracted.MovementSpeed = 0.2f;
+            _slot = Obj("Slot", new Vector3(2, 0, 0), typeof(BoxCollider));
+            _slot.transform.parent = _base.transform;
+            _slot.GetComponent<BoxCollider>().size = new Vector3(2, 2, 1);
+            var attractor = (BaseAttractor)_slot.AddComponent(attractorType);
+            attractor.AttractedObject = attracted;
+            if (attractor is FixedJointAttractor f) f.Set("Rigidbody", _base.rigidbody).Set("_destroyJointMessage", "unhook").Set("_lockedMessage", "ladderOn");
+            if (attractor is HingeJointAttractor h) h.Set("Rigidbody", _base.rigidbody).Set("_destroyJointMessage", "unhook");
+        });
+        Engine.Step();
+    }
+
+    /// <summary>Picks the item up, carries it over the slot and lets go.</summary>
+    void CarryIntoSlot()
+    {
+        Press(_item.transform.position);
+        Engine.Step(3);
+        Assert.False(_item.rigidbody.isKinematic);
+        _item.transform.position = new Vector3(1.5f, 0.4f, 0);
+        Engine.Pointer(Screen(_item.transform.position), true);
+        Engine.Step(2);
+        Release();
+        Engine.Run(1f);
+        Assert.Equal(new Vector3(2, 0, 0), _item.transform.position);
+    }
+
+    [Theory]
+    [InlineData(typeof(FixedJointAttractor))]
+    [InlineData(typeof(HingeJointAttractor))]
+    [InlineData(typeof(KinematicAttractor))]
+    public void D3_AnItemReleasedOverItsSlotSlidesInAndConnects(System.Type attractorType)
+    {
+        Slot(attractorType);
+        var attracted = _item.GetComponent<AttractedObject>();
+        object locked = null;
+        bool complete = false;
+        SceneMessenger.Instance.Subscribe("ladderOn", m => locked = m.Data);
+        SceneMessenger.Instance.Subscribe("connectionComplete", m => complete = true);
+        CarryIntoSlot();
+        if (attractorType == typeof(KinematicAttractor))
+        {
+            Assert.True(_item.rigidbody.isKinematic);
+            Assert.Same(_base.transform, _item.transform.parent);
+            Assert.True(complete);
+            return;
+        }
+        Joint joint = _base.GetComponent<Joint>();
+        Assert.Same(_item.rigidbody, joint.connectedBody);
+        Assert.True(attracted.IsLocked);
+        Assert.Equal(8, _item.layer);
+        if (joint is FixedJoint)
+        {
+            Assert.Same(_item, locked);
+            Assert.True(attracted.IsConnected);
+        }
+        else Assert.Equal(new Vector3(0, 0, 1), ((HingeJoint)joint).axis);
+
+        SceneMessenger.Instance.Send("unhook");
+        Engine.Step();
+        Assert.Null(_base.GetComponent<Joint>());
+        Assert.False(attracted.IsLocked);
+        Engine.Run(1.1f);
+        Assert.False(attracted.IsConnected);
+        SceneMessenger.Instance.Send("connectionComplete");
+        Assert.Equal(8, _item.layer);
+        SceneMessenger.Instance.Send("connectionBreak");
+        Assert.Equal(0, _item.layer);
+    }
+
+    [Fact]
+    public void D3_AutoAttractedJoinsWhenAPickableObjectIsTouchedInside()
+    {
+        GameObject hook = null, handle = null, item = null;
+        Engine.Build(() =>
+        {
+            MainCamera();
+            hook = Obj("Hook", new Vector3(0, 1, 0), typeof(Rigidbody), typeof(BoxCollider));
+            hook.rigidbody.isKinematic = true;
+            hook.collider.isTrigger = true;
+            handle = Obj("Handle", new Vector3(3, 3, 0), typeof(BoxCollider));
+            item = Obj("Bucket", new Vector3(0, 0.5f, 0), typeof(Rigidbody), typeof(BoxCollider));
+            var auto = item.AddComponent<AutoAttracted>().Set("_collider", hook.collider).Set("_pickableObjects", new[] { handle });
+            auto.AnchorPoint = item.transform;
+            auto.MovementSpeed = 0.2f;
+            var slot = Obj("Slot", new Vector3(0, 0.8f, 0), typeof(BoxCollider), typeof(FixedJointAttractor));
+            slot.GetComponent<FixedJointAttractor>().AttractedObject = auto;
+            slot.GetComponent<FixedJointAttractor>().Rigidbody = hook.rigidbody;
+            slot.transform.parent = hook.transform;
+        });
+        Engine.Step(2);
+        Tap(new Vector3(-3, -3, 0));
+        Assert.Null(hook.GetComponent<FixedJoint>());
+        Press(handle.transform.position);
+        Engine.Run(1f);
+        Release();
+        Assert.Same(item.rigidbody, hook.GetComponent<FixedJoint>().connectedBody);
+        Assert.True(item.GetComponent<AutoAttracted>().IsConnected);
+        Assert.Equal(0.8f, item.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void D4_TheAttractMessageTurnsAndMovesTheObjectOntoTheAttractor()
+    {
+        GameObject mouse = null, cage = null, texture = null;
+        Engine.Build(() =>
+        {
+            MainCamera();
+            mouse = Obj("Mouse", new Vector3(-2, -1, 0), typeof(Rigidbody), typeof(BoxCollider));
+            mouse.transform.eulerAngles = new Vector3(0, 0, 30);
+            texture = Obj("MouseSprite", new Vector3(0, 0, 1), typeof(tk2dSprite));
+            texture.transform.parent = mouse.transform;
+            cage = Obj("Cage", new Vector3(2, 1, 0));
+            mouse.AddComponent<AttractingObject>().Set("_textureObject", texture.transform).Set("_countPointForFinish", 10)
+                .Set("_translateTexture", true).Set("_giveStarForJointing", true).Set("_sendAfterJointMessage", true)
+                .Set("_afterJointMessage", "mouseCaught").Set("_spriteSizeAfterJointing", new Vector3(2, 2, 2));
+        });
+        var sent = new System.Collections.Generic.List<string>();
+        foreach (var name in new[] { "Cage", "IncrementScore", "DecrementScore", "mouseCaught" })
+        {
+            var n = name;
+            SceneMessenger.Instance.Subscribe(n, m => sent.Add(n));
+        }
+        Engine.Step();
+        SceneMessenger.Instance.Send("Mouse", null, new[] { cage, mouse, Obj("Depth", new Vector3(0, 0, -3)), null });
+        Assert.True(mouse.rigidbody.isKinematic);
+        Engine.Step(15);
+        Assert.True(Vector3.Distance(new Vector3(2, 1, -2), new Vector3(mouse.transform.position.x, mouse.transform.position.y, texture.transform.position.z)) < 1e-3f);
+        Assert.Equal(0f, mouse.transform.eulerAngles.z, 1);
+        Assert.True(Vector3.Distance(new Vector3(2, 2, 2), texture.GetComponent<tk2dSprite>().scale) < 1e-3f);
+        Assert.Equal(new[] { "Cage", "IncrementScore", "mouseCaught" }, sent);
+
+        Tap(mouse.transform.position);
+        Assert.False(mouse.rigidbody.isKinematic);
+        Assert.Equal(1f, texture.transform.position.z, 3);
+        Assert.Equal("DecrementScore", sent.Last());
+    }
+}
