@@ -236,3 +236,121 @@ public class DragAttachTests : EngineTest
         Assert.Equal("DecrementScore", sent.Last());
     }
 }
+
+public class DragAttachTests2 : EngineTest
+{
+    [Fact]
+    public void D5_AKinematicObjectLeavesItsSlotOnlyThroughAnOpenDoorAndReturnsWhenReleasedOverIt()
+    {
+        GameObject hose = null, door = null;
+        Engine.Build(() =>
+        {
+            MainCamera().GetComponent<EasyTouch>().pickableLayers = ~(1 << 8);
+            door = Obj("Door", new Vector3(3, 3, 0), typeof(Animation));
+            door.animation.AddClip(new AnimationClip { length = 0.1f }, "DoorOpen");
+            door.AddComponent<DoorController>().Set("_doorAnimation", door.animation).Set("_doorCollider", door);
+            hose = Obj("Hose", new Vector3(0, 0, 0), typeof(Rigidbody), typeof(BoxCollider));
+            hose.AddComponent<ActiveKinematicObject>().Set("DeltaZ", 1f).Set("_doorObject", door).Set("_activeScale", new Vector2(2, 2));
+        });
+        int connected = 0;
+        Engine.Step();
+        hose.GetComponent<ActiveKinematicObject>().OnConnectionComplete += () => connected++;
+        Tap(hose.transform.position);
+        Assert.True(hose.rigidbody.isKinematic); // the door is shut
+
+        SceneMessenger.Instance.Send("OpenDoor");
+        Press(hose.transform.position);
+        Engine.Step(3);
+        Assert.False(hose.rigidbody.isKinematic);
+        Assert.Equal(new Vector3(2, 2, 1), hose.transform.localScale);
+        Assert.Equal(-1f, hose.transform.position.z);
+        hose.transform.position = new Vector3(-3, 0, -1);
+        Engine.Pointer(Screen(hose.transform.position), true);
+        Engine.Step(2);
+        Release();
+        Assert.False(hose.rigidbody.isKinematic); // released away from its slot
+        Assert.Equal(0, connected);
+
+        Press(hose.transform.position);
+        hose.transform.position = new Vector3(0.3f, 0.2f, -1);
+        Engine.Pointer(Screen(hose.transform.position), true);
+        Engine.Step(2);
+        Release();
+        Engine.Run(1f);
+        Assert.True(hose.rigidbody.isKinematic);
+        Assert.Equal(Vector3.one, hose.transform.localScale);
+        Assert.Equal(1, connected);
+        Assert.True(Vector3.Distance(Vector3.zero, hose.transform.position) < 1e-4f);
+    }
+
+    [Fact]
+    public void D6_ABackingTruckPullsInItsTrailerAndJoinsIt()
+    {
+        GameObject truck = null, hitch = null, trailer = null;
+        Engine.Build(() =>
+        {
+            truck = Obj("Truck", new Vector3(2, 0, 0), typeof(Rigidbody));
+            hitch = Obj("Hitch", new Vector3(0.5f, 0, 0), typeof(BoxCollider));
+            hitch.transform.SetParent(truck.transform, false);
+            hitch.collider.isTrigger = true;
+            trailer = Obj("Trailer", new Vector3(0, 0, 0), typeof(Rigidbody));
+            var coupling = Obj("Coupling", default, typeof(BoxCollider));
+            coupling.transform.SetParent(trailer.transform, false);
+            coupling.GetComponent<BoxCollider>().size = new Vector3(0.4f, 0.4f, 1);
+            coupling.collider.isTrigger = true;
+            hitch.AddComponent<HitchBase>().Set("_baseRigidbody", truck.rigidbody).Set("_movedRigidbody", trailer.rigidbody)
+                .Set("_movedBodyTrigger", coupling.collider).Set("_fixedJoint", true).Set("_onConnectionMessage", "hitched").Set("_onlyFirstTimeMessage", true);
+        });
+        int hitched = 0;
+        SceneMessenger.Instance.Subscribe("hitched", m => hitched++);
+        truck.rigidbody.velocity = new Vector3(-2, 0, 0);
+        Engine.Run(2f);
+        var joint = truck.GetComponent<FixedJoint>();
+        Assert.Same(trailer.rigidbody, joint.connectedBody);
+        Assert.Equal(1, hitched);
+        Assert.False(trailer.rigidbody.isKinematic);
+
+        truck.rigidbody.velocity = Vector3.zero;
+        SceneMessenger.Instance.Send("destroyHitchJoint");
+        Engine.Step();
+        Assert.Null(truck.GetComponent<FixedJoint>());
+        trailer.transform.position += new Vector3(-3, 0, 0);
+        Engine.Step(2);
+        truck.rigidbody.velocity = new Vector3(2, 0, 0); // going forward: no joint
+        trailer.transform.position = hitch.transform.position;
+        Engine.Run(0.5f);
+        Assert.Null(truck.GetComponent<FixedJoint>());
+        trailer.transform.position += new Vector3(-6, 0, 0);
+        Engine.Step(2);
+        truck.rigidbody.velocity = new Vector3(-2, 0, 0);
+        trailer.transform.position = hitch.transform.position + new Vector3(-0.3f, 0, 0);
+        Engine.Run(0.5f);
+        Assert.NotNull(truck.GetComponent<FixedJoint>());
+        Assert.Equal(1, hitched); // the message only the first time
+    }
+
+    [Fact]
+    public void D6_In2DTheTrailerIsJoinedWithAHinge()
+    {
+        GameObject truck = null, trailer = null;
+        Engine.Build(() =>
+        {
+            truck = Obj("Truck", new Vector3(2, 0, 0), typeof(Rigidbody2D));
+            var hitch = Obj("Hitch", new Vector3(0.5f, 0, 0), typeof(BoxCollider2D));
+            hitch.transform.SetParent(truck.transform, false);
+            hitch.collider2D.isTrigger = true;
+            trailer = Obj("Trailer", new Vector3(-2, 0, 0), typeof(Rigidbody2D), typeof(BoxCollider2D));
+            hitch.AddComponent<HitchBase2D>().Set("_baseRigidbody", truck.rigidbody2D).Set("_movedRigidbody", trailer.rigidbody2D)
+                .Set("_movedBodyTrigger", trailer.collider2D).Set("_onConnectionMessage", "hitched");
+        });
+        int hitched = 0;
+        SceneMessenger.Instance.Subscribe("hitched", m => hitched++);
+        trailer.rigidbody2D.velocity = new Vector2(4, 0);
+        Engine.Run(1.5f);
+        Assert.Same(trailer.rigidbody2D, truck.GetComponent<HingeJoint2D>().connectedBody);
+        Assert.Equal(1, hitched);
+        SceneMessenger.Instance.Send("destroyHitchJoint");
+        Engine.Step();
+        Assert.Null(truck.GetComponent<HingeJoint2D>());
+    }
+}
