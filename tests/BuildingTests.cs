@@ -79,7 +79,7 @@ public class BuildingTests : EngineTest
         Assert.False(piece.GetComponent<cinematicZchange>().enabled);
         Release();
         Engine.Run(0.5f);
-        Assert.Equal(new Vector3(2, 1, 1), piece.transform.position);
+        Assert.True(new Vector3(2, 1, 1) == piece.transform.position);
         Assert.Equal("tower_built", piece.GetComponent<tk2dSprite>().CurrentSpriteName);
     }
 
