@@ -391,6 +391,15 @@ namespace UnityEngine
                 Vector2 attached = body.transform.TransformPoint(j.connectedAnchor);
                 body.velocity = (target - attached) * Math.Min(1f, j.frequency * dt * 2 * Mathf.PI) / dt;
             }
+            // Particles fly along the system's forward axis for their lifetime; the first collider they reach gets
+            // OnParticleCollision (with the system's object), and so does the system (with the object hit).
+            foreach (var ps in bodies.OfType<ParticleSystem>())
+            {
+                if (!ps.isPlaying || !ps.enableEmission || ps.emissionRate <= 0) continue;
+                if (!Raycast(new Ray(ps.transform.position, ps.transform.forward), out var hit, ps.startSpeed * ps.startLifetime)) continue;
+                Engine.Message(ps.gameObject, "OnParticleCollision", hit.collider.gameObject);
+                Engine.Message(hit.collider.gameObject, "OnParticleCollision", ps.gameObject);
+            }
             foreach (var b in bodies.OfType<Rigidbody>()) if (!b.isKinematic) b.Integrate(dt);
             foreach (var b in bodies.OfType<Rigidbody2D>()) if (!b.isKinematic) b.Integrate(dt);
 
