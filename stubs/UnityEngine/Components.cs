@@ -29,10 +29,8 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public int priority { get; set; } = 128;
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float maxDistance { get; set; } = 500;
-        public float minDistance { get; set; } = 1;
         public AudioRolloffMode rolloffMode { get; set; }
         /// <summary>Every clip this source started, in order (one-shots too).</summary>
         public readonly List<AudioClip> Played = new List<AudioClip>();
@@ -59,7 +57,6 @@ namespace UnityEngine
         public string functionName { get; set; }
         public string stringParameter { get; set; }
         public int intParameter { get; set; }
-        public float floatParameter { get; set; }
         public Object objectReferenceParameter { get; set; }
     }
     public class AnimationClip : Object
@@ -78,7 +75,6 @@ namespace UnityEngine
         public float speed { get; set; } = 1;
         public float length => clip.length;
         public float time { get; set; }
-        public float normalizedTime { get => time / clip.length; set => time = value * clip.length; }
         public WrapMode wrapMode { get; set; }
         public bool enabled { get; set; }
         public float weight { get; set; } = 1;
@@ -104,8 +100,6 @@ namespace UnityEngine
             if (!_states.TryGetValue(name, out var s) && clip != null && clip.name == name) AddClip(clip, name);
             return _states.TryGetValue(name, out s) ? s : null;
         }
-        public int GetClipCount() => _states.Count;
-        public AnimationClip GetClip(string name) => State(name)?.clip;
         public bool Play() => clip != null && Play(clip.name);
         public bool Play(PlayMode mode) => Play();
         public bool Play(string name, PlayMode mode) => Play(name);
@@ -118,11 +112,8 @@ namespace UnityEngine
             Played.Add(name);
             return true;
         }
-        public void CrossFade(string name) => Play(name);
         public void Stop() { if (_playing != null) _playing.enabled = false; _playing = null; }
         public void Stop(string name) { if (_playing?.name == name) Stop(); }
-        public void Rewind() { if (_playing != null) _playing.time = 0; }
-        public void Sample() { }
         public bool isPlaying => _playing != null && _playing.enabled;
         public bool IsPlaying(string name) => isPlaying && _playing.name == name;
         public IEnumerator GetEnumerator() => _states.Values.GetEnumerator();
@@ -157,16 +148,12 @@ namespace UnityEngine
         }
     }
 
-    public class RuntimeAnimatorController : Object { }
     public class Animator : Behaviour
     {
         /// <summary>Triggers set on this animator, in order.</summary>
         public readonly List<string> Triggers = new List<string>();
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1;
         public void SetTrigger(string name) => Triggers.Add(name);
-        public void ResetTrigger(string name) => Triggers.Remove(name);
-        public void SetBool(string name, bool value) => Triggers.Add(name + "=" + value);
         public void Play(string state) => Triggers.Add(state);
     }
 
@@ -177,9 +164,6 @@ namespace UnityEngine
         public bool loop { get; set; } = true;
         public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
-        public float startSize { get; set; } = 1;
-        public Color startColor { get; set; } = Color.white;
         public float startLifetime { get; set; } = 1;
         public float startSpeed { get; set; } = 1;
         public int particleCount { get; private set; }
@@ -216,10 +200,6 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get; set; }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
         public Color color { get; set; } = Color.white;
-        public void SetTextureOffset(string n, Vector2 o) => mainTextureOffset = o;
-        public Vector2 GetTextureOffset(string n) => mainTextureOffset;
-        public void SetColor(string n, Color c) => color = c;
-        public Color GetColor(string n) => color;
         public void SetTexture(string n, Texture t) => mainTexture = t;
         public void SetFloat(string n, float v) { }
     }
@@ -229,8 +209,6 @@ namespace UnityEngine
         Material _material;
         bool _instanced;
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         internal virtual Vector3 size => Vector3.one;
         /// <summary>The local size a plug-in's mesh gave this renderer (a sprite's or a text's), when it built one.</summary>
         internal Vector3? meshSize;
@@ -248,9 +226,7 @@ namespace UnityEngine
             }
             set { _material = value; _instanced = true; }
         }
-        public Material[] sharedMaterials { get => _material == null ? new Material[0] : new[] { _material }; set => sharedMaterial = value.FirstOrDefault(); }
         public Material[] materials { get => new[] { material }; set => material = value.FirstOrDefault(); }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
     public class MeshFilter : Component
     {
@@ -268,8 +244,6 @@ namespace UnityEngine
         public Transform[] bones { get; set; } = new Transform[0];
         public Mesh sharedMesh { get; set; }
         public Bounds localBounds { get; set; }
-        public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
         internal override Vector3 size => localBounds.size;
     }
     public class Sprite : Object
@@ -285,8 +259,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         internal override Vector3 size => sprite != null ? sprite.bounds.size : Vector3.zero;
     }
-    public class LineRenderer : Renderer { }
-    public class TrailRenderer : Renderer { }
 
     public struct BoneWeight
     {
@@ -303,7 +275,6 @@ namespace UnityEngine
         public int[] triangles { get => _triangles; set => _triangles = value; }
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
-        public int subMeshCount { get; set; } = 1;
         public Bounds bounds { get; set; }
         public int vertexCount => vertices.Length;
         public void SetTriangles(int[] t, int submesh) => _triangles = t;
@@ -316,25 +287,19 @@ namespace UnityEngine
             bounds = b;
         }
         public void Clear() { vertices = new Vector3[0]; _triangles = new int[0]; uv = new Vector2[0]; boneWeights = new BoneWeight[0]; }
-        public void MarkDynamic() { }
-        public void Optimize() { }
     }
 
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
     public class Texture2D : Texture
     {
         Color[] _pixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; _pixels = new Color[width * height]; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
         /// <summary>Reads a PNG's size from its IHDR chunk; false (and unchanged) for other data.</summary>
         public bool LoadImage(byte[] data)
         {
@@ -346,16 +311,11 @@ namespace UnityEngine
             return true;
         }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? _pixels[y * width + x] : Color.clear;
-        public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public Color[] GetPixels() => (Color[])_pixels.Clone();
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
-    public class Font : Object { }
     public class TextMesh : Component
     {
         /// <summary>The width of one character, in local units: its MeshRenderer is as wide as the text.</summary>
@@ -365,30 +325,21 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float characterSize { get; set; } = 1;
         public int fontSize { get; set; }
-        public Font font { get; set; }
         public TextAnchor anchor { get; set; }
-        public TextAlignment alignment { get; set; }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     public class Camera : Behaviour
     {
         public static Camera main => Engine.Objects.Where(g => g.activeInHierarchy && g.tag == "MainCamera").Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
         public static Camera current => main;
-        public static Camera[] allCameras => Object.FindObjectsOfType<Camera>();
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5;
         public float fieldOfView { get; set; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public Rect pixelRect => new Rect(0, 0, pixelWidth, pixelHeight);
         public float aspect { get; set; } = -1;
         float Aspect => aspect > 0 ? aspect : (float)pixelWidth / pixelHeight;
         /// <summary>The view-space point (x right, y up, z forward) for a screen point at depth z.</summary>
@@ -406,9 +357,6 @@ namespace UnityEngine
             float hy = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * v.z;
             return new Vector3((v.x / (hy * Aspect) + 1) / 2 * pixelWidth, (v.y / hy + 1) / 2 * pixelHeight, v.z);
         }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z));
-        public Vector3 WorldToViewportPoint(Vector3 w) { var s = WorldToScreenPoint(w); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
         public Ray ScreenPointToRay(Vector3 p)
         {
             if (orthographic) return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), transform.forward);
@@ -422,7 +370,6 @@ namespace UnityEngine
     {
         public Color color { get; set; } = new Color(0.5f, 0.5f, 0.5f, 0.5f);
         public Texture texture { get; set; }
-        public Rect pixelInset { get; set; }
     }
     public class GUIText : GUIElement
     {

@@ -48,7 +48,6 @@ namespace UnityEngine
         public static bool Button(Rect r, GUIContent content, GUIStyle style) => Clicked(r);
         public static void Label(Rect r, string text) => Labels.Add(text);
         public static void Label(Rect r, string text, GUIStyle style) => Labels.Add(text);
-        public static void DrawTexture(Rect r, Texture t) { }
         public static void Box(Rect r, string text) => Labels.Add(text);
         public static Rect Window(int id, Rect r, WindowFunction func, string title) { func(id); return r; }
         public static void DragWindow() { }

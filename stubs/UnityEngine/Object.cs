@@ -16,7 +16,6 @@ namespace UnityEngine
         readonly int _id = ++_nextId;
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => _id;
         internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static implicit operator bool(Object o) => !IsNull(o);
         public static bool operator ==(Object a, Object b)
@@ -48,8 +47,6 @@ namespace UnityEngine
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public sealed class GameObject : Object
     {
@@ -153,7 +150,6 @@ namespace UnityEngine
             return Engine.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
         public static GameObject FindGameObjectWithTag(string tag) => Engine.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
@@ -220,7 +216,6 @@ namespace UnityEngine
                 Engine.EnabledChanged(this);
             }
         }
-        public bool isActiveAndEnabled => _enabled && go.activeInHierarchy;
     }
 
     public class Coroutine : YieldInstruction
@@ -239,12 +234,9 @@ namespace UnityEngine
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
         public Coroutine StartCoroutine(string method) => StartCoroutine(method, null);
         public Coroutine StartCoroutine(string method, object value)
@@ -259,12 +251,10 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
         public void Invoke(string method, float time) => Engine.Invokes.Add(new Engine.Invocation { target = this, method = method, time = Time.time + time, repeat = -1 });
-        public void InvokeRepeating(string method, float time, float repeatRate) => Engine.Invokes.Add(new Engine.Invocation { target = this, method = method, time = Time.time + time, repeat = repeatRate });
         public void CancelInvoke() => Engine.Invokes.RemoveAll(i => i.target == this);
         public void CancelInvoke(string method) => Engine.Invokes.RemoveAll(i => i.target == this && i.method == method);
         public bool IsInvoking() => Engine.Invokes.Any(i => i.target == this);
         public bool IsInvoking(string method) => Engine.Invokes.Any(i => i.target == this && i.method == method);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -289,17 +279,7 @@ namespace UnityEngine
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type t) { m_Type0 = t; }
-        public RequireComponent(Type t, Type t2) { m_Type0 = t; m_Type1 = t2; }
-        public RequireComponent(Type t, Type t2, Type t3) { m_Type0 = t; m_Type1 = t2; m_Type2 = t3; }
     }
     [AttributeUsage(AttributeTargets.Field)]
     public abstract class PropertyAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } }
 }

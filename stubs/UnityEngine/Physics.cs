@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     public enum ForceMode2D { Force, Impulse }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
     [Flags]
     public enum RigidbodyConstraints
     {
@@ -28,8 +27,6 @@ namespace UnityEngine
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public bool freezeRotation { get; set; }
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 centerOfMass { get; set; }
@@ -51,7 +48,6 @@ namespace UnityEngine
         public void AddForce(float x, float y, float z, ForceMode mode) => AddForce(new Vector3(x, y, z), mode);
         public void MovePosition(Vector3 p) => position = p;
         public void Sleep() => velocity = Vector3.zero;
-        public void WakeUp() { }
         internal void Integrate(float dt)
         {
             velocity *= 1f / (1f + drag * dt);
@@ -73,8 +69,6 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public float gravityScale { get; set; } = 1;
         public bool isKinematic { get; set; }
-        public bool fixedAngle { get; set; }
-        public RigidbodyInterpolation2D interpolation { get; set; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
         public void AddForce(Vector2 f) => AddForce(f, ForceMode2D.Force);
         public void AddForce(Vector2 f, ForceMode2D mode)
@@ -94,7 +88,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public PhysicMaterial material { get; set; }
         public Rigidbody attachedRigidbody => gameObject.GetComponentInParent<Rigidbody>();
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
         public Bounds bounds
@@ -118,9 +111,7 @@ namespace UnityEngine
             hit = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this, normal = -ray.direction };
             return true;
         }
-        public Vector3 ClosestPointOnBounds(Vector3 p) => Vector3.Max(bounds.min, Vector3.Min(bounds.max, p));
     }
-    public class PhysicMaterial : Object { }
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
@@ -144,10 +135,6 @@ namespace UnityEngine
             get { var s = Vector3.one * radius * 2; s[direction] = Math.Max(height, radius * 2); return new Bounds(center, s); }
         }
     }
-    public class MeshCollider : Collider
-    {
-        internal override Bounds LocalBounds => GetComponent<Renderer>() is Renderer r && r ? new Bounds(Vector3.zero, r.size) : new Bounds(Vector3.zero, Vector3.one);
-    }
     public struct WheelHit
     {
         public Vector3 point, normal;
@@ -159,9 +146,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float suspensionDistance { get; set; } = 0.3f;
-        public float motorTorque { get; set; }
-        public float brakeTorque { get; set; }
-        public float steerAngle { get; set; }
         internal override Bounds LocalBounds => new Bounds(center, Vector3.one * radius * 2);
         /// <summary>Revolutions per minute, from its body's speed along x.</summary>
         public float rpm
@@ -173,7 +157,6 @@ namespace UnityEngine
                 return body.velocity.x / (2 * Mathf.PI * radius * transform.lossyScale.y) * 60f;
             }
         }
-        public bool isGrounded => GetGroundHit(out _);
         public bool GetGroundHit(out WheelHit hit)
         {
             hit = new WheelHit();
@@ -221,10 +204,6 @@ namespace UnityEngine
         public Vector2 center { get => offset; set => offset = value; }
         internal override Vector2 LocalSize => Vector2.one * radius * 2;
     }
-    public class PolygonCollider2D : Collider2D
-    {
-        internal override Vector2 LocalSize => Vector2.one;
-    }
 
     public struct RaycastHit
     {
@@ -235,14 +214,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider?.attachedRigidbody;
         public Transform transform => collider?.transform;
     }
-    public struct RaycastHit2D
-    {
-        public Collider2D collider { get; set; }
-        public Vector2 point { get; set; }
-        public Transform transform => collider?.transform;
-        public static implicit operator bool(RaycastHit2D h) => h.collider != null;
-    }
-    public class ContactPoint { public Vector3 point; public Vector3 normal; }
     public class Collision
     {
         public Collider collider { get; internal set; }
@@ -250,7 +221,6 @@ namespace UnityEngine
         public Transform transform => collider.transform;
         public Rigidbody rigidbody => collider.attachedRigidbody;
         public Vector3 relativeVelocity { get; internal set; }
-        public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
     }
     public class Collision2D
     {
@@ -269,7 +239,6 @@ namespace UnityEngine
     }
     public struct JointSpring { public float spring, damper, targetPosition; }
     public struct JointLimits { public float min, max, minBounce, maxBounce, bounciness; }
-    public struct JointMotor { public float targetVelocity, force; public bool freeSpin; }
 
     public class Joint : Component
     {
@@ -277,9 +246,6 @@ namespace UnityEngine
         public Vector3 anchor { get; set; }
         public Vector3 connectedAnchor { get; set; }
         public Vector3 axis { get; set; } = Vector3.right;
-        public bool autoConfigureConnectedAnchor { get; set; } = true;
-        public float breakForce { get; set; } = float.PositiveInfinity;
-        public float breakTorque { get; set; } = float.PositiveInfinity;
         public bool enableCollision { get; set; }
     }
     public class FixedJoint : Joint { }
@@ -290,20 +256,12 @@ namespace UnityEngine
         public bool useMotor { get; set; }
         public JointSpring spring { get; set; }
         public JointLimits limits { get; set; }
-        public JointMotor motor { get; set; }
         public float angle => 0;
     }
-    public class SpringJoint : Joint { public float spring { get; set; } = 10; public float damper { get; set; } = 0.2f; }
     public class ConfigurableJoint : Joint
     {
         public JointDrive xDrive { get; set; }
         public JointDrive yDrive { get; set; }
-        public JointDrive zDrive { get; set; }
-        public ConfigurableJointMotion xMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion yMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion zMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion angularXMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion angularYMotion { get; set; } = ConfigurableJointMotion.Free;
         public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
         public Vector3 targetPosition { get; set; }
     }
@@ -326,7 +284,6 @@ namespace UnityEngine
     }
     public class DistanceJoint2D : AnchoredJoint2D { public float distance { get; set; } = 1; public bool maxDistanceOnly { get; set; } }
     public class HingeJoint2D : AnchoredJoint2D { public bool useLimits { get; set; } public bool useMotor { get; set; } }
-    public class SliderJoint2D : AnchoredJoint2D { }
 
     public static class Physics
     {
@@ -363,9 +320,6 @@ namespace UnityEngine
             return found;
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(new Ray(origin, direction), out _, maxDistance);
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0)
-                .Select(c => c.Raycast(ray, out var h, maxDistance) ? h : (RaycastHit?)null).Where(h => h != null).Select(h => h.Value).ToArray();
 
         /// <summary>One fixed step: bodies move, joints pull, and overlapping pairs get their messages.</summary>
         internal static void Step(float dt)

@@ -61,7 +61,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Matrix4x4 localToWorldMatrix => _parent == null
             ? Matrix4x4.TRS(localPosition, localRotation, localScale)
             : _parent.localToWorldMatrix * Matrix4x4.TRS(localPosition, localRotation, localScale);
@@ -72,15 +71,8 @@ namespace UnityEngine
         public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
 
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count(c => !c.destroyed);
         public Transform GetChild(int i) => children.Where(c => !c.destroyed).ElementAt(i);
         public Transform Find(string path)
         {
@@ -93,8 +85,6 @@ namespace UnityEngine
             return t;
         }
         public Transform FindChild(string path) => Find(path);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.parent = null; }
         internal void SetParentRaw(Transform p) { _parent = p; p.children.Add(this); }
         public IEnumerator GetEnumerator() => children.Where(c => !c.destroyed).ToList().GetEnumerator();
     }

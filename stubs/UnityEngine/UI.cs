@@ -51,12 +51,9 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
     }
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
     public class Toggle : Selectable
     {
@@ -88,9 +85,5 @@ namespace UnityEngine.UI
         internal readonly List<Toggle> toggles = new List<Toggle>();
         public bool allowSwitchOff { get; set; }
         public void NotifyToggleOn(Toggle on) { foreach (var t in toggles.ToArray()) if (t != on && t.isOn) t.SwitchOff(); }
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-        public void RegisterToggle(Toggle t) { if (!toggles.Contains(t)) toggles.Add(t); }
-        public void UnregisterToggle(Toggle t) => toggles.Remove(t);
     }
 }

@@ -23,10 +23,6 @@ public class tk2dSpriteAnimation : MonoBehaviour
 		return Array.Find(clips, c => c.name == name);
 	}
 
-	public int GetClipIdByName(string name)
-	{
-		return Array.FindIndex(clips, c => c.name == name);
-	}
 }
 
 public class tk2dSpriteAnimator : MonoBehaviour
