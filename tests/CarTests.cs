@@ -57,7 +57,13 @@ public class CarTests : EngineTest
     [Fact]
     public void C1_HoldingTheBodyStartsTheEngineAndATapOnTheKeyStopsIt()
     {
-        Truck();
+        GameObject ladder = null;
+        Truck(t =>
+        {
+            ladder = new GameObject("Ladder") { tag = "Ladder" };
+            t.GetComponent<CarEngine>().Set("_untouchableObjects", new[] { ladder });
+        });
+        Assert.Equal("Untouchable", ladder.tag);
         int started = 0, stopped = 0;
         CarEngine.OnEngineStart += () => started++;
         CarEngine.OnEngineStop += () => stopped++;
@@ -77,6 +83,7 @@ public class CarTests : EngineTest
         Assert.Equal(1, started);
         Assert.True(message);
         Assert.False(_starter.activeSelf);
+        Assert.Equal("Ladder", ladder.tag);
         Assert.Equal(new[] { _starterSound, _startSound, _workSound }, CarAudio.Played);
 
         Tap(_truck.transform.position + new Vector3(-1, 0, 0));
@@ -84,7 +91,29 @@ public class CarTests : EngineTest
         Tap(_key.transform.position);
         Assert.Equal(1, stopped);
         Assert.True(_starter.activeSelf);
+        Assert.Equal("Untouchable", ladder.tag);
         Assert.Same(_stopSound, CarAudio.Played.Last());
+    }
+
+    [Fact]
+    public void C1_TheStarterShakesA2DCarWithTheStartingForce()
+    {
+        GameObject car = null;
+        Engine.Build(() =>
+        {
+            MainCamera();
+            car = Obj("Car2D", Vector3.zero, typeof(Rigidbody2D), typeof(BoxCollider2D));
+            car.GetComponent<BoxCollider2D>().size = new Vector2(3, 1);
+            car.AddComponent<CarEngine>().Set("_2D", true).Set("_carBody", new[] { car }).Set("_drowner", new GameObject("Key"))
+                .Set("_engineStarter", new GameObject("Starter")).Set("_untouchableObjects", new GameObject[0])
+                .Set("_starterSound", _starterSound).Set("_starterStopSound", _starterStopSound);
+        });
+        Engine.Step();
+        Press(car.transform.position);
+        Engine.Run(0.16f);
+        // The first push of the starting shake: 400 N on 1 kg for one 0.02 s step.
+        Assert.Equal(8f, car.rigidbody2D.velocity.y, 3);
+        Release();
     }
 
     [Fact]

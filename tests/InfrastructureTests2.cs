@@ -67,10 +67,10 @@ public class InfrastructureTests2 : EngineTest
         var server = Server;
         Advertisement banner = null;
         Engine.Build(() => { MainCamera(); banner = Obj("Banner").AddComponent<Advertisement>(); });
-        BuildConfigLoader.LoadConfiguration().BannerID = "unknown";
-        var www = new WWW("http://banner.example:8080/adv2/unknown");
-        StepUntil(() => www.isDone);
+        BuildConfigLoader.LoadConfiguration().BannerID = "unknown"; // the server has no banner under this id
+        StepUntil(() => banner.Get("_wwwAdv") is WWW www && www.isDone);
         Engine.Step(20);
+        Assert.Null(banner.Get("_wwwImage"));
         Assert.Empty(GUI.Buttons);
     }
 
