@@ -137,7 +137,7 @@ namespace UnityEngine
         void Fire(AnimationEvent e)
         {
             object arg = e.objectReferenceParameter ?? (object)e.stringParameter ?? (e.intParameter != 0 ? e.intParameter : (object)null);
-            Engine.Send(gameObject, e.functionName, arg, false);
+            Engine.Send(gameObject, e.functionName, arg);
         }
         internal override Component CloneInto(GameObject target)
         {

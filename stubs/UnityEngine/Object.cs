@@ -128,7 +128,7 @@ namespace UnityEngine
         public void SendMessage(string method, object value, SendMessageOptions options)
         {
             if (!activeInHierarchy) return;
-            if (!Engine.Send(this, method, value, false) && options == SendMessageOptions.RequireReceiver)
+            if (!Engine.Send(this, method, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {method} has no receiver!");
         }
         public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)

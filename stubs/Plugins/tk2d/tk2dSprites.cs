@@ -169,8 +169,6 @@ public class tk2dSpriteFromTexture : MonoBehaviour
 [RequireComponent(typeof(MeshRenderer))]
 public class tk2dTextMesh : MonoBehaviour
 {
-	/// <summary>The width of one character, in local units.</summary>
-	public const float CharacterWidth = 0.1f;
 	[SerializeField] private string _text = "";
 	[SerializeField] private Color _color = Color.white;
 	[SerializeField] private Vector3 _scale = Vector3.one;
@@ -193,10 +191,10 @@ public class tk2dTextMesh : MonoBehaviour
 		set { _scale = value; }
 	}
 
-	/// <summary>Builds the mesh: the renderer becomes as wide as the text.</summary>
+	/// <summary>Builds the mesh: the renderer becomes as wide as the text, at TextMesh's character width.</summary>
 	public void Commit()
 	{
-		GetComponent<Renderer>().meshSize = new Vector3(_text.Length * CharacterWidth * _scale.x, CharacterWidth * 2 * _scale.y, 0);
+		GetComponent<Renderer>().meshSize = new Vector3(_text.Length * TextMesh.CharacterWidth * _scale.x, TextMesh.CharacterWidth * 2 * _scale.y, 0);
 	}
 
 	void Awake()
