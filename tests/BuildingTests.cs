@@ -61,8 +61,8 @@ public class BuildingTests : EngineTest
             piece.GetComponent<tk2dSprite>().Collection = sprites;
             piece.AddComponent<CastlePartController>().Set("_message", "placed").Set("_positionTriggers", new[] { place })
                 .Set("_scale", 1.5f).Set("_zOffset", 1f).Set("_changeSpriteInTheEnd", true).Set("_spriteName", "tower_built")
-                .Set("_destroyColliders", true)
-                .Set("_disableCinematicZchanger", true);
+                .Set("_destroyColliders", true).Set("_QtruckFixPleaseNotUseItInOtherScene", true) // no exit: colliders switched off
+                .Set("_disableCinematicZchanger", true).speed = 0.05f;
         });
         int placed = 0;
         SceneMessenger.Instance.Subscribe("placed", m => placed++);

@@ -260,12 +260,14 @@ public class FireTests : EngineTest
             back = Obj("Back");
             score = Obj("Score").AddComponent<ScoreController>().Set("_overallStars", 2).Set("_starPrefab", starPrefab)
                 .Set("_popupPrefab", popup).Set("_starsEndingPrefab", ending).Set("_starWinSound", win).Set("_starLoseSound", lose)
-                .Set("_fanFar", fanfare).Set("_backButton", back);
+                .Set("_fanFar", fanfare).Set("_backButton", back).Set("_centerAlign", true);
         });
         var finished = false;
         SceneMessenger.Instance.Subscribe(ScoreController.FINISH_SCENE_MESSAGE, m => finished = true);
         Engine.Step();
         var star0 = GameObject.Find("Star0/AnimatedStar").GetComponent<tk2dSpriteAnimator>();
+        float middle = (GameObject.Find("Star0").transform.position.x + GameObject.Find("Star1").transform.position.x) / 2;
+        Assert.Equal(-0.057f, middle, 3); // centred on screen, less the offset from the bounds
         SceneMessenger.Instance.Send("IncrementScore");
         Engine.Step();
         Assert.True(star0.IsPlaying("StarFadeIn"));

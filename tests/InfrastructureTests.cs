@@ -102,6 +102,10 @@ public class InfrastructureTests : EngineTest
 
         SceneMessenger.Instance.Send("wave");
         Assert.True(animation.IsPlaying("Wave"));
+        Engine.Run(0.4f);
+        SceneMessenger.Instance.Send("wave"); // already playing: not rewound
+        Engine.Run(0.7f);
+        Assert.False(animation.isPlaying);
     }
 
     [Fact]

@@ -150,6 +150,14 @@ public class InfrastructureTests2 : EngineTest
         var fourth = Viewer();
         Assert.Equal(4, _closed);
         Assert.True(fourth.GetComponentInChildren<AbstractView>() != null);
+
+        Engine.RegisterScene("Fire", () => MainCamera()); // another first visit: a second view from the same prefab
+        Engine.LoadScene("Fire");
+        BannerViewer.UpdateScene();
+        Viewer();
+        Engine.Step();
+        Tap(new Vector3(3, 3, 0));
+        Assert.Equal(5, _closed); // only this view's viewer closes
     }
 
     [Fact]
@@ -292,7 +300,10 @@ public class InfrastructureTests2 : EngineTest
         Application.LoadLevel("MainMenu");
         Engine.Step(2);
         Assert.True(dev.GetComponentInChildren<UnityEngine.UI.Button>().interactable);
+        var scenes = (Stack<string>)SceneManager.Instanse.Get("_scenesStack");
+        int depth = scenes.Count;
         locales.Single(t => t.name == "German").isOn = true;
+        Assert.Equal(depth + 1, scenes.Count); // one reload: each toggle has its own event
         Assert.Equal("German", Localization.Instance.CurrentLocalization);
         Assert.Equal("Feuerwehrauto", Localization.Get("title"));
         Assert.False(locales.Single(t => t.name == "English").isOn);
@@ -335,6 +346,8 @@ public class InfrastructureTests2 : EngineTest
         Assert.True(button.animation.isPlaying);
         Release();
         Assert.Equal(-1f, button.animation["Press"].speed);
+        Engine.Run(1f);
+        Assert.False(button.animation.isPlaying); // run back to its start
     }
 
     [Fact]

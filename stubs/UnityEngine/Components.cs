@@ -70,7 +70,6 @@ namespace UnityEngine
     public class AnimationState
     {
         internal AnimationClip clip;
-        internal float startedAt = float.NegativeInfinity, lastTime = -1;
         public string name { get; internal set; }
         public float speed { get; set; } = 1;
         public float length => clip.length;
@@ -107,12 +106,12 @@ namespace UnityEngine
         {
             var s = State(name);
             if (s == null) { Debug.LogWarning($"The animation state {name} could not be played because it couldn't be found!"); return false; }
-            if (_playing != null && _playing != s) _playing.enabled = false;
-            _playing = s; s.enabled = true; s.time = 0; s.lastTime = -1; s.startedAt = Time.time;
+            if (_playing != s) Stop(); // the clip already playing goes on from where it is
+            _playing = s; s.enabled = true;
             Played.Add(name);
             return true;
         }
-        public void Stop() { if (_playing != null) _playing.enabled = false; _playing = null; }
+        public void Stop() { if (_playing != null) { _playing.enabled = false; _playing.time = 0; } _playing = null; }
         public void Stop(string name) { if (_playing?.name == name) Stop(); }
         public bool isPlaying => _playing != null && _playing.enabled;
         public bool IsPlaying(string name) => isPlaying && _playing.name == name;
@@ -128,10 +127,11 @@ namespace UnityEngine
             foreach (var e in s.clip.events.ToArray())
                 if (e.time > from - 1e-6f && e.time <= s.time || from == 0 && e.time == 0)
                     Fire(e);
-            if (s.time >= s.clip.length)
+            if (s.speed >= 0 ? s.time >= s.clip.length : s.time < 0) // a clip played backwards ends at time 0
             {
-                if (mode == WrapMode.Loop) s.time %= Math.Max(s.clip.length, 1e-4f);
-                else if (mode != WrapMode.ClampForever) { s.enabled = false; _playing = null; }
+                float length = Math.Max(s.clip.length, 1e-4f);
+                if (mode == WrapMode.Loop) s.time = (s.time % length + length) % length;
+                else if (mode != WrapMode.ClampForever) Stop();
             }
         }
         void Fire(AnimationEvent e)
@@ -340,22 +340,22 @@ namespace UnityEngine
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public float aspect { get; set; } = -1;
-        float Aspect => aspect > 0 ? aspect : (float)pixelWidth / pixelHeight;
+        float _aspect = -1;
+        public float aspect { get => _aspect > 0 ? _aspect : (float)pixelWidth / pixelHeight; set => _aspect = value; }
         /// <summary>The view-space point (x right, y up, z forward) for a screen point at depth z.</summary>
         Vector3 ViewPoint(Vector3 p)
         {
             float nx = p.x / pixelWidth * 2 - 1, ny = p.y / pixelHeight * 2 - 1;
-            if (orthographic) return new Vector3(nx * orthographicSize * Aspect, ny * orthographicSize, p.z);
+            if (orthographic) return new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, p.z);
             float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * p.z;
-            return new Vector3(nx * h * Aspect, ny * h, p.z);
+            return new Vector3(nx * h * aspect, ny * h, p.z);
         }
         public Vector3 ScreenToWorldPoint(Vector3 p) => transform.position + transform.rotation * ViewPoint(p);
         public Vector3 WorldToScreenPoint(Vector3 w)
         {
             Vector3 v = Quaternion.Inverse(transform.rotation) * (w - transform.position);
             float hy = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * v.z;
-            return new Vector3((v.x / (hy * Aspect) + 1) / 2 * pixelWidth, (v.y / hy + 1) / 2 * pixelHeight, v.z);
+            return new Vector3((v.x / (hy * aspect) + 1) / 2 * pixelWidth, (v.y / hy + 1) / 2 * pixelHeight, v.z);
         }
         public Ray ScreenPointToRay(Vector3 p)
         {

@@ -377,7 +377,9 @@ namespace UnityEngine
                     if (ba.min.x <= bb.max.x && ba.max.x >= bb.min.x && ba.min.y <= bb.max.y && ba.max.y >= bb.min.y) now.Add((a, b));
                 }
             foreach (var pair in now) Notify(pair, _touching.Contains(pair) ? "Stay" : "Enter");
-            foreach (var pair in _touching.Where(p => !now.Contains(p)).ToArray()) Notify(pair, "Exit");
+            // A collider switched off, deactivated or destroyed while touching leaves without an exit message.
+            var live = new HashSet<Object>(all.Concat<Object>(all2D));
+            foreach (var pair in _touching.Where(p => !now.Contains(p) && live.Contains(p.Item1) && live.Contains(p.Item2)).ToArray()) Notify(pair, "Exit");
             _touching = now;
         }
         static void Notify((Object, Object) pair, string phase)

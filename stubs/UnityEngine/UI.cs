@@ -9,24 +9,37 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    [Serializable]
-    public class UnityEvent
+    /// <summary>Listeners added while a scene or prefab is built are the persistent ones set in the inspector: each
+    /// copy made by Instantiate gets its own event with those alone, pointed at the copy's objects.</summary>
+    public abstract class UnityEventBase
     {
-        readonly List<UnityAction> _listeners = new List<UnityAction>();
-        public void AddListener(UnityAction a) => _listeners.Add(a);
-        public void RemoveListener(UnityAction a) => _listeners.Remove(a);
-        public void RemoveAllListeners() => _listeners.Clear();
-        public void Invoke() { foreach (var l in _listeners.ToArray()) l(); }
+        internal readonly List<(Delegate call, bool persistent)> calls = new List<(Delegate, bool)>();
+        internal void Add(Delegate d) => calls.Add((d, Engine.Building + Engine.BuildingAsset > 0));
+        internal void Remove(Delegate d) { int i = calls.FindIndex(c => Equals(c.call, d)); if (i >= 0) calls.RemoveAt(i); }
+        public void RemoveAllListeners() => calls.RemoveAll(c => !c.persistent);
+        internal UnityEventBase CopyFor(Dictionary<object, object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (var (d, _) in calls.Where(c => c.persistent))
+                copy.calls.Add((d.Target is Object o && map.TryGetValue(o, out var m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d, true));
+            return copy;
+        }
     }
 
     [Serializable]
-    public class UnityEvent<T0>
+    public class UnityEvent : UnityEventBase
     {
-        readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> a) => _listeners.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => _listeners.Remove(a);
-        public void RemoveAllListeners() => _listeners.Clear();
-        public void Invoke(T0 arg) { foreach (var l in _listeners.ToArray()) l(arg); }
+        public void AddListener(UnityAction a) => Add(a);
+        public void RemoveListener(UnityAction a) => Remove(a);
+        public void Invoke() { foreach (var c in calls.ToArray()) ((UnityAction)c.call)(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> a) => Add(a);
+        public void RemoveListener(UnityAction<T0> a) => Remove(a);
+        public void Invoke(T0 arg) { foreach (var c in calls.ToArray()) ((UnityAction<T0>)c.call)(arg); }
     }
 }
 
