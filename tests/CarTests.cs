@@ -209,6 +209,9 @@ public class CarTests : EngineTest
         Assert.False(smoke.enableEmission);
         StartByKeys();
         Assert.True(smoke.enableEmission);
+        int emitted = smoke.Emitted;
+        Engine.Run(0.5f);
+        Assert.True(smoke.Emitted > emitted); // playing since its object woke
         Tap(_key.transform.position);
         Assert.False(smoke.enableEmission);
     }
@@ -233,6 +236,7 @@ public class CarTests : EngineTest
             var dirtObject = new GameObject("Dirt", typeof(ParticleSystem), typeof(DirtController));
             dirtObject.GetComponent<DirtController>().Set("_wheel", holder).Set("_car", t);
             dirt = dirtObject.GetComponent<ParticleSystem>();
+            dirt.playOnAwake = false;
             var trackObject = new GameObject("Track", typeof(MeshRenderer), typeof(TrackController));
             trackObject.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = new Texture2D(4, 4) };
             trackObject.GetComponent<TrackController>().Set("_wheel", holder).Set("_freeCoef", 1f);
@@ -268,6 +272,11 @@ public class CarTests : EngineTest
         SceneMessenger.Instance.Send("tracksOff");
         Engine.Step();
         Assert.All(emitters, e => Assert.False(e.enableEmission));
+
+        _body.velocity = Vector3.zero;
+        Obj("Kerb", new Vector3(holder.transform.position.x, -1.5f, 0), typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(1, 0.4f, 4);
+        Engine.Step();
+        Assert.Equal(-0.9f, wheel.transform.position.y, 2); // on the kerb's top, the nearest ground
     }
 
     [Fact]
@@ -315,6 +324,19 @@ public class CarTests : EngineTest
         component.Set("_notStopWhenThrow", true);
         Tap(horn.transform.position);
         Assert.True(horn.GetComponent<AudioSource>().isPlaying);
+
+        Object.DestroyImmediate(_truck);
+        GameObject horn2D = null;
+        Engine.Build(() =>
+        {
+            var body = Obj("Car2D", Vector3.zero, typeof(Rigidbody2D), typeof(BoxCollider2D)); // made first, behind the horn
+            body.GetComponent<BoxCollider2D>().size = new Vector2(3, 1);
+            horn2D = Obj("Horn2D", new Vector3(1, 0.3f, -1), typeof(BoxCollider2D));
+            horn2D.transform.parent = body.transform;
+            horn2D.AddComponent<Horn>().Set("_hornColliderGameObject", horn2D).Set("_hornSound", Clip("horn", 5));
+        });
+        Press(horn2D.transform.position);
+        Assert.True(horn2D.GetComponent<AudioSource>().isPlaying);
     }
 
     [Fact]

@@ -25,6 +25,8 @@ public class FireTests : EngineTest
             smoke.emissionRate = 3;
             extintion = water.gameObject.AddComponent<Extintion>();
             extintion.FireSmokePairs = new[] { new Extintion.FireSmokePair { Fire = fire, Smoke = smoke, FireCollider = fireCollider, ExtintionTime = 1, SmokeFadeoutTime = 1 } };
+            water.gameObject.SetActive(false);
+            Obj("Hose").AddComponent<SendMessageActivator>().Set("_message", "waterOn").Set("_actor", water.gameObject);
         });
         var events = new List<string>();
         extintion.OnExtintionStart += f => events.Add("start");
@@ -33,7 +35,8 @@ public class FireTests : EngineTest
         bool finished = false;
         SceneMessenger.Instance.Subscribe("ExtintionFinish", m => finished = m.Sender is Extintion.FireSmokePair);
 
-        water.Play();
+        Engine.Step();
+        SceneMessenger.Instance.Send("waterOn"); // it plays on awake
         Engine.Run(0.5f);
         Assert.InRange(fire.emissionRate, 2f, 3f);
         water.Stop();
@@ -154,6 +157,7 @@ public class FireTests : EngineTest
         {
             burning = Obj("Curtain", default, typeof(tk2dSprite)).GetComponent<tk2dSprite>();
             smoke = Obj("Smoke", default, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            smoke.playOnAwake = false; // a burst only
             rack = Obj("Rack", new Vector3(1, 0, 0));
             rack.transform.parent = Obj("Wall").transform;
             shelf = Obj("Shelf", default, typeof(Rigidbody));

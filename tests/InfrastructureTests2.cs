@@ -50,6 +50,10 @@ public class InfrastructureTests2 : EngineTest
         // A 300x100 image at a third of a 768 px screen: 256 high would be 768 wide, so it stays at 300x100, top right.
         Assert.Equal(new Rect(1024 - 300, 0, 300, 100), GUI.Buttons.Single());
 
+        Engine.Pointer(new Vector2(512, 384), true); Engine.Step();
+        Engine.Pointer(new Vector2(1000, 768 - 50), true); Engine.Step();
+        Engine.Pointer(new Vector2(1000, 768 - 50), false); Engine.Step();
+        Assert.False(answers[0].transform.parent.gameObject.activeSelf); // the press began off the banner
         Engine.Pointer(new Vector2(1000, 768 - 50), true); Engine.Step();
         Engine.Pointer(new Vector2(1000, 768 - 50), false); Engine.Step();
         Assert.True(GameObject.Find("Gate").activeSelf);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's immediate-mode GUI: GUI.Button is true in the frame the pointer is released inside its
-// rect (GUI y runs down from the top of the screen); GUI.Window calls its function and returns the rect.
+// rect, when the press began inside it too (GUI y runs down from the top of the screen); GUI.Window calls its function and returns the rect.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -37,10 +37,15 @@ namespace UnityEngine
         public static readonly List<string> Labels = new List<string>();
         /// <summary>The rects of the buttons drawn in the last frame.</summary>
         public static readonly List<Rect> Buttons = new List<Rect>();
+        static Vector2 _pressedAt;
         internal static void ResetGUI() { color = Color.white; skin = new GUISkin(); Labels.Clear(); Buttons.Clear(); }
-        internal static void BeginFrame() { Labels.Clear(); Buttons.Clear(); }
+        internal static void BeginFrame()
+        {
+            Labels.Clear(); Buttons.Clear();
+            if (Input.mouseDown && !Input.mouseWasDown) _pressedAt = Pointer;
+        }
         static Vector2 Pointer => new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
-        static bool Clicked(Rect r) { Buttons.Add(r); return Input.GetMouseButtonUp(0) && r.Contains(Pointer); }
+        static bool Clicked(Rect r) { Buttons.Add(r); return Input.GetMouseButtonUp(0) && r.Contains(Pointer) && r.Contains(_pressedAt); }
         public static bool Button(Rect r, string text) => Clicked(r);
         public static bool Button(Rect r, Texture image) => Clicked(r);
         public static bool Button(Rect r, string text, GUIStyle style) => Clicked(r);

@@ -162,16 +162,13 @@ namespace UnityEngine
             hit = new WheelHit();
             Vector3 origin = transform.TransformPoint(center);
             float reach = (radius + suspensionDistance) * transform.lossyScale.y + 0.05f;
-            foreach (var c in Physics.Colliders())
+            foreach (var c in Physics.Colliders()) // the nearest ground under the wheel
             {
                 if (c == this || c.isTrigger || c.attachedRigidbody == attachedRigidbody && attachedRigidbody != null) continue;
-                if (c.bounds.IntersectRay(new Ray(origin, Vector3.down), out float d) && d <= reach)
-                {
+                if (c.bounds.IntersectRay(new Ray(origin, Vector3.down), out float d) && d <= reach && (hit.collider == null || d < Vector3.Distance(origin, hit.point)))
                     hit = new WheelHit { point = origin + Vector3.down * d, normal = Vector3.up, collider = c, force = 1 };
-                    return true;
-                }
             }
-            return false;
+            return hit.collider != null;
         }
     }
 
@@ -422,6 +419,6 @@ namespace UnityEngine
         public static Collider2D[] OverlapPointAll(Vector2 point) => OverlapPointAll(point, Physics.DefaultRaycastLayers);
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask) =>
             Engine.Objects.Where(g => g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0).SelectMany(g => g.components)
-                .OfType<Collider2D>().Where(c => !c.destroyed && c.OverlapPoint(point)).ToArray();
+                .OfType<Collider2D>().Where(c => !c.destroyed && c.OverlapPoint(point)).OrderBy(c => c.transform.position.z).ToArray(); // nearest z first
     }
 }
