@@ -165,8 +165,11 @@ namespace UnityEngine
             foreach (var c in Physics.Colliders()) // the nearest ground under the wheel
             {
                 if (c == this || c.isTrigger || c.attachedRigidbody == attachedRigidbody && attachedRigidbody != null) continue;
-                if (c.bounds.IntersectRay(new Ray(origin, Vector3.down), out float d) && d <= reach && (hit.collider == null || d < Vector3.Distance(origin, hit.point)))
+                if (c.bounds.IntersectRay(new Ray(origin, Vector3.down), out float d) && d <= reach)
+                {
                     hit = new WheelHit { point = origin + Vector3.down * d, normal = Vector3.up, collider = c, force = 1 };
+                    reach = d;
+                }
             }
             return hit.collider != null;
         }
