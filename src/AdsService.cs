@@ -27,6 +27,7 @@ public class AdsService : MonoBehaviour
             {
                 // int.Parse throws on a value that is not a whole number.
                 DayPeriod = int.Parse(node.GetAttribute("dayPeriod"));
+                Days = DayPeriod;
             }
 
 			if (node.HasAttribute("ads"))

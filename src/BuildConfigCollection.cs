@@ -50,6 +50,12 @@ public class BuildConfigCollection : ScriptableObject
         public void Update(PurchaseInfo other)
         {
             Name = other.Name;
+            Type = other.Type;
+            Sku = other.Sku;
+            SamsungSku = other.SamsungSku;
+            Link = other.Link;
+            AdvertTime = other.AdvertTime;
+            Dynamic = other.Dynamic;
         }
     }
         

@@ -41,7 +41,7 @@ public class BuildConfigLoader : MonoBehaviour
 		}
 
 		// The root is found by name, so it is built once even when several scenes hold a loader.
-		if (ConfigCollection.DontDestroyObjects.Count > 0
+		if (_configCollection.DontDestroyObjects.Count > 0
 			&& GameObject.Find ("[GlobalObjects]") == null)
 		{
 			var parent = new GameObject ();
@@ -49,7 +49,7 @@ public class BuildConfigLoader : MonoBehaviour
 
 			parent.name = "[GlobalObjects]";
 
-			foreach	(var obj in ConfigCollection.DontDestroyObjects)
+			foreach	(var obj in _configCollection.DontDestroyObjects)
 			{
 				var go = (GameObject) Instantiate (obj);
 				go.transform.parent = parent.transform;
@@ -90,6 +90,11 @@ public class BuildConfigLoader : MonoBehaviour
 		}
 
 		var userSettings = LoadUserSettings ();
+
+		if (userSettings == null)
+		{
+			return null;
+		}
 
 		// The selected index comes from UserSettings and is copied into the collection asset
 		// before the lookup.

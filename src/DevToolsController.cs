@@ -280,7 +280,7 @@ public class DevToolsController : MonoBehaviour
         // panel.
         Invoke("ToggleEasyTouch", Time.deltaTime);
 
-        var toggles = GetComponentsInChildren<Toggle>();
+        var toggles = GetComponentsInChildren<Toggle>(true);
         foreach (var toggle in toggles)
         {
             // On the Loader scene every toggle and button is disabled, so no platform or language
@@ -295,7 +295,7 @@ public class DevToolsController : MonoBehaviour
             }
         }
 
-        var buttons = GetComponentsInChildren<Button>();
+        var buttons = GetComponentsInChildren<Button>(true);
         foreach (var button in buttons)
         {
             if (Application.loadedLevelName == "Loader")

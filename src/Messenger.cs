@@ -122,13 +122,19 @@ public class SceneMessenger
     {
         _sending++;
 
-        if (_handlers.ContainsKey(messageName))
+        // A handler that throws still ends this send, so later changes are not queued for ever.
+        try
         {
-            foreach (var handler in _handlers[messageName])
-                handler(message);
+            if (_handlers.ContainsKey(messageName))
+            {
+                foreach (var handler in _handlers[messageName])
+                    handler(message);
+            }
         }
-
-        _sending--;
+        finally
+        {
+            _sending--;
+        }
 
         // Only the outermost send applies the queued operations.
         if (_sending > 0)

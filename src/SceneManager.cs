@@ -67,7 +67,9 @@ public class SceneManager
     {
         // Pushed before the load starts so that LastLevel already names the target when the Loader
         // scene starts.
-        this._scenesStack.Push(levelName);
+        // Loading the scene on top again (a restart or reload) keeps a single entry for it.
+        if (this._scenesStack.Count == 0 || this._scenesStack.Peek() != levelName)
+            this._scenesStack.Push(levelName);
         this._lastLevel = levelName;
 
         // CustomLoad is set only on entering CustomLoadSceneName and cleared only on entering the
@@ -119,7 +121,6 @@ public class SceneManager
 
     public static void Restart()
     {
-        // Each restart pushes the current name again, so the stack grows by one entry per restart.
         SceneManager.Load(Application.loadedLevelName);
     }
 

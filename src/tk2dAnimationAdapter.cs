@@ -20,10 +20,12 @@ public class tk2dAnimationAdapter : MonoBehaviour
         if (sprite != null)
         {
             color = sprite.color;
+            scale = sprite.scale;
         }
         if(textMesh != null)
         {
             color = textMesh.color;
+            scale = textMesh.scale;
         }
     }
 

@@ -36,6 +36,12 @@ public class InfrastructureTests : EngineTest
         m.Unsubscribe(owner);
         m.Send("x"); m.Send("y");
         Assert.Equal(0, owner.Count);
+
+        m.Subscribe("boom", msg => throw new System.InvalidOperationException());
+        Assert.Throws<System.InvalidOperationException>(() => m.Send("boom"));
+        m.Subscribe("x", owner.Handle); // a throwing handler leaves later changes direct
+        m.Send("x");
+        Assert.Equal(1, owner.Count);
     }
     class Owner { public int Count; public void Handle(SceneMessage m) => Count++; }
 
@@ -173,6 +179,9 @@ public class InfrastructureTests : EngineTest
         SceneManager.Instanse.ReloadLevel(); // does nothing on the loader
         Engine.Run(0.1f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
+        SceneManager.Previous(); // the restart and the reload left one entry for MainMenu
+        Engine.Step();
+        Assert.Equal("Fire", Application.loadedLevelName);
         for (int i = 0; i < 5; i++) { SceneManager.Previous(); Engine.Step(); }
         Assert.Equal("Start", Application.loadedLevelName);
     }
@@ -283,8 +292,8 @@ public class InfrastructureTests : EngineTest
         {
             kept = new GameObject("Global");
             kept.SetActive(false);
-            inspector.DontDestroyObjects.Add(kept);
-            Obj("Loader").AddComponent<BuildConfigLoader>().ConfigCollection = inspector;
+            BuildConfigLoader.LoadCollection().DontDestroyObjects.Add(kept); // the shipped asset wins; no inspector field
+            Obj("Loader").AddComponent<BuildConfigLoader>();
         });
         Engine.LoadScene("A");
         Engine.Step();
@@ -300,7 +309,7 @@ public class InfrastructureTests : EngineTest
         var config = BuildConfigLoader.LoadConfiguration();
         Assert.Equal("MainMenu", config.MainScene);
         Assert.Equal(StoreType.Google, config.Store);
-        Assert.Equal(BuildConfigCollection.PurchaseType.InApp, config.GetPurchase("unlocked").Type);
+        Assert.Equal(BuildConfigCollection.PurchaseType.InApp, new BuildConfigCollection.PurchaseInfo(config.GetPurchase("unlocked")).Type);
         Assert.Null(config.GetPurchase("gold"));
         Assert.False(config.FreePurchases);
         Assert.False(Engine.QuitRequested);

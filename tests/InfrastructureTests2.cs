@@ -181,6 +181,11 @@ public class InfrastructureTests2 : EngineTest
         Tap(new Vector3(-3, 3, 0));
         Assert.True(RateUs.IsRated);
         Assert.Equal(new[] { "market://details?id=com.studio.firetruck" }, Engine.OpenedUrls);
+
+        BuildConfigLoader.LoadConfiguration().GetPurchase("unlocked").Type = BuildConfigCollection.PurchaseType.Subscribe;
+        BannerViewer.UpdateScene();
+        Viewer();
+        Assert.Equal(4, _closed); // a subscriber's viewer closes at once
     }
 
     [Fact]
@@ -307,7 +312,7 @@ public class InfrastructureTests2 : EngineTest
         var scenes = (Stack<string>)SceneManager.Instanse.Get("_scenesStack");
         int depth = scenes.Count;
         locales.Single(t => t.name == "German").isOn = true;
-        Assert.Equal(depth + 1, scenes.Count); // one reload: each toggle has its own event
+        Assert.Equal(depth, scenes.Count); // a reload keeps the one entry for the scene
         Assert.Equal("German", Localization.Instance.CurrentLocalization);
         Assert.Equal("Feuerwehrauto", Localization.Get("title"));
         Assert.False(locales.Single(t => t.name == "English").isOn);

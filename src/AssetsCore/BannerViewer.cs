@@ -49,7 +49,7 @@ public class BannerViewer: MonoBehaviour
         // the earlier tests fail.
         if (purchase != null && Config.FreePurchases || PlayerPrefs.GetInt("purchased", -1) == 1 || purchase.Type == BuildConfigCollection.PurchaseType.Free) {
             // Subscription owners never see the rating prompt; other owners may, but never a
-            // banner.
+            // banner. Either way the viewer closes unless the prompt opened.
             if (purchase.Type != BuildConfigCollection.PurchaseType.Subscribe) {
                 if (!RateUs.IsRated) {
                     if (_showInScene.Contains(sceneName)) {
@@ -67,8 +67,8 @@ public class BannerViewer: MonoBehaviour
                         _showInScene.Add(sceneName);
                     }
                 }
-                DoCloseView();
             }
+            DoCloseView();
             return;
         }
 
