@@ -115,6 +115,13 @@ public class ActiveKinematicObject : MonoBehaviour
     {
         EasyTouch.On_TouchStart += TouchStart;
         EasyTouch.On_TouchUp += TouchUp;
+
+        // The trigger exists once Start has run; re-enabling hooks it up again.
+        if (TriggerScript != null)
+        {
+            TriggerScript.OnKinematicTriggerEnter += KinematicTriggerEnter;
+            TriggerScript.OnKinematicTriggerExit += KinematicTriggerExit;
+        }
     }
 
     protected void OnDisable()
@@ -138,6 +145,7 @@ public class ActiveKinematicObject : MonoBehaviour
         {
             TriggerScript.OnKinematicTriggerEnter -= KinematicTriggerEnter;
             TriggerScript.OnKinematicTriggerExit -= KinematicTriggerExit;
+            Destroy(_startPosition);
         }
     }
 

@@ -101,7 +101,10 @@ public class AttractingObject : MonoBehaviour
         _textureObject.transform.position = new Vector3(_textureObject.transform.position.x,
                                                         _textureObject.transform.position.y, _textureStartZCoor);
         _textureTranslated = false;
-                
+      }
+      // A finished attract (jointed, no step pending) gave the star and the joint message.
+      if (_bodyJointed && !IsInvoking("TurnAndMoveToFinishState"))
+      {
         if (_giveStarForJointing)
         {
           SceneMessenger.Instance.Send("DecrementScore");
@@ -124,16 +127,16 @@ public class AttractingObject : MonoBehaviour
   private void StartAttract(SceneMessage message)
   {
     // Data layout is [0] attractor, [1] object to attract, [2] object whose z is the texture
-    // offset, [3] optional parent. [0] and [2] are stored before the [1] check.
-    _textureZOffset = ((GameObject[]) (message.Data))[2].transform.position.z;
-    _attractorTransform = ((GameObject[])(message.Data))[0].transform;
-    
+    // offset, [3] optional parent.
     if (((GameObject[]) (message.Data))[1] != gameObject)
       return;
 
     // An object that is already jointed ignores further attract messages until it is touched.
     if (_bodyJointed)
       return;
+
+    _textureZOffset = ((GameObject[]) (message.Data))[2].transform.position.z;
+    _attractorTransform = ((GameObject[])(message.Data))[0].transform;
 
     SceneMessenger.Instance.Send(_attractorTransform.name, this, _attractorTransform.gameObject);
 
@@ -189,10 +192,10 @@ public class AttractingObject : MonoBehaviour
   {
     _angle = gameObject.transform.eulerAngles.z;
 
-    // eulerAngles.z lies in [0, 360). Up to 180 the object turns back by its angle to 0, and above
-    // that it turns forward to the finish angle. For example, 300 with finish 0 turns +60, which
-    // is 0.6 per step at 100 steps.
-    _angularForAdding = _angle;
+    // eulerAngles.z lies in [0, 360). Up to 180 the object turns back to the finish angle, and
+    // above that it turns forward to it. For example, 300 with finish 0 turns +60, which is 0.6
+    // per step at 100 steps.
+    _angularForAdding = _angle - _angularOfFinishState;
     _sign = -1;
     if (_angularForAdding > 180)
     {
@@ -208,8 +211,9 @@ public class AttractingObject : MonoBehaviour
     _xDistanceForFinish = (_attractorTransform.position.x - transform.position.x) / _countPointForFinish;
     _yDistanceForFinish = (_attractorTransform.position.y - transform.position.y) / _countPointForFinish;
 
-    // Without a tk2dSprite, _startScale stays zero, and the steps use _sprite, so one is required.
-    Vector3 spriteSizeForAdding = _spriteSizeAfterJointing - _startScale;
+    // Measured from the sprite's present scale, so a second attract after a touch does not overshoot.
+    // The steps use _sprite, so a tk2dSprite is required.
+    Vector3 spriteSizeForAdding = _spriteSizeAfterJointing - _sprite.scale;
     _textureSizeAdding = spriteSizeForAdding / _countPointForFinish;
 
     StartAttract ();

@@ -144,9 +144,11 @@ public class CastlePartController : MonoBehaviour {
 		if(!_TouchOnly)
 		_isTouched = true;
 
+		// Until placement starts, the target is the listed trigger overlapped now, never an earlier one.
+		if(!_inAction)
+			_positionTrigger = null;
 		foreach (GameObject temp in _positionTriggers)
 		{
-			// The first matching trigger is kept until cleared; later overlaps do not replace it.
 			if(_positionTrigger == null && temp.collider == _isPlace)
 			_positionTrigger = temp;
 		}

@@ -102,6 +102,7 @@ public class EasyTouchDrag : MonoBehaviour
             EasyTouch.On_TouchUp -= OnTouchUp;
 
             SceneMessenger.Instance.Unsubscribe(this);
+            StopAnyDrag();
         }
 
         private void OnDestroy()
@@ -154,7 +155,7 @@ public class EasyTouchDrag : MonoBehaviour
 
 			if (_attachToCenterOfMass)
 			{
-				var anchor = transform.TransformDirection(hit.rigidbody.centerOfMass) + hit.rigidbody.transform.position;
+				var anchor = hit.rigidbody.transform.TransformDirection(hit.rigidbody.centerOfMass) + hit.rigidbody.transform.position;
 				anchor = _configurableJoint.transform.InverseTransformPoint(anchor);
 				_configurableJoint.anchor = anchor;
 			}

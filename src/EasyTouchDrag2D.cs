@@ -97,8 +97,9 @@ public class EasyTouchDrag2D : MonoBehaviour
 			
 			var hits = Physics2D.OverlapPointAll(gesture.GetTouchToWordlPoint(camera.transform.position.z), EasyTouch.instance.pickableLayers);
 			
-			// Takes the first overlapping collider with a Rigidbody2D; _coll keeps an earlier body
-			// if nothing new is found.
+			// Takes the first overlapping collider with a Rigidbody2D; a touch that finds none, or a
+			// body that may not be dragged, leaves _coll empty.
+			_coll = null;
 			foreach (var hit in hits)
 			{
 				if (hit.rigidbody2D != null)
@@ -113,7 +114,10 @@ public class EasyTouchDrag2D : MonoBehaviour
             }
 
 			if (!_coll.rigidbody2D || _coll.rigidbody2D.isKinematic || !_coll.rigidbody2D.gameObject.CompareTag(_forTag))
+            {
+                _coll = null;
                 return;
+            }
 
             // Original drag and gravity scale are saved before they are replaced, and StopAnyDrag
             // restores them.
@@ -203,7 +207,9 @@ public class EasyTouchDrag2D : MonoBehaviour
                 return;
             }
 
-            if (_springJoint2D.connectedBody != null && _coll.rigidbody2D != null)
+            // The joint may be unconnected here (a car let go near the start); the body is
+            // restored all the same.
+            if (_coll.rigidbody2D != null)
             {
                 _springJoint2D.connectedBody = null;
                 _coll.rigidbody2D.drag = _defaultDrag;

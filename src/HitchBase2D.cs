@@ -101,8 +101,8 @@ public class HitchBase2D : MonoBehaviour
 			else
 			{
 				_joint = _baseRigidbody.gameObject.AddComponent<HingeJoint2D>();
-				// A world position is used here as the joint's anchor.
-				_joint.anchor = _movedBodyTrigger.transform.position;
+				// The anchor is the trigger's point in the base body's own space.
+				_joint.anchor = _baseRigidbody.transform.InverseTransformPoint(_movedBodyTrigger.transform.position);
 			}
 			_joint.connectedBody = _movedRigidbody;
 			_isMoving = false;

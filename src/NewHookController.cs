@@ -150,7 +150,7 @@ public class NewHookController : MonoBehaviour {
 				_colliderForAction = collider;
 				ActionstartTime = Time.time;
 				_ActionstartPosition = gameObject.transform.position;
-				ActionLength = Vector3.Distance (_ActionstartPosition, _park.transform.position);
+				ActionLength = Vector2.Distance (_ActionstartPosition, collider.bounds.center + new Vector3(0, 0.2f));
 				_inAction = true;
 				
 				gameObject.transform.rigidbody.isKinematic = true;
@@ -187,6 +187,7 @@ public class NewHookController : MonoBehaviour {
 			_connected.transform.rigidbody.isKinematic = false;
 			_connected = null;
 			_inAction = false;
+			gameObject.transform.rigidbody.isKinematic = false;
 		}
 		if (_inAction && _connected == null) { _inAction = false; }
 

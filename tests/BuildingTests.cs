@@ -44,6 +44,15 @@ public class BuildingTests : EngineTest
         Engine.Run(0.5f);
         Release();
         Assert.Equal(2f, hook.transform.position.y, 1);
+
+        piece.rigidbody.isKinematic = true;
+        piece.transform.position = new Vector3(2, -2, 0);
+        Press(piece.transform.position);
+        piece.transform.position = new Vector3(0.3f, 1.4f, 0); // a held piece pushed into the hook at its park
+        Engine.Step(2);
+        var from = hook.transform.position;
+        Engine.Step();
+        Assert.Equal(8 * Time.deltaTime, Vector2.Distance(from, hook.transform.position), 3); // the approach runs at 8 units a second
     }
 
     [Fact]
@@ -55,6 +64,7 @@ public class BuildingTests : EngineTest
             MainCamera();
             place = Obj("Place", new Vector3(2, 1, 0), typeof(BoxCollider));
             place.collider.isTrigger = true;
+            Obj("Yard", new Vector3(-3, 0, 0), typeof(BoxCollider)).collider.isTrigger = true;
             piece = Obj("Tower", new Vector3(0, 0, -2), typeof(Rigidbody), typeof(BoxCollider), typeof(tk2dSprite), typeof(cinematicZchange));
             var sprites = Obj("Sprites").AddComponent<tk2dSpriteCollectionData>();
             sprites.spriteNames = new[] { "tower", "tower_built" };
@@ -70,6 +80,15 @@ public class BuildingTests : EngineTest
         piece.transform.position = new Vector3(1.8f, 0.9f, -0.3f); // dropped over its place untouched
         Engine.Step(3);
         Assert.Equal(0, placed);
+        var part = piece.GetComponent<CastlePartController>().Set("_QtruckFixPleaseNotUseItInOtherScene", false);
+        piece.transform.position = new Vector3(-3, 0, -0.3f);
+        Press(piece.transform.position);
+        Engine.Step(2);
+        Assert.Equal(0, placed); // held over another trigger, it does not go back to the place it left
+        Release();
+        part.Set("_QtruckFixPleaseNotUseItInOtherScene", true);
+        piece.transform.position = new Vector3(1.8f, 0.9f, -0.3f);
+        Engine.Step();
         Press(piece.transform.position);
         Engine.Step(2);
         Assert.Equal(1, placed);

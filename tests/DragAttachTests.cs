@@ -51,12 +51,25 @@ public class DragAttachTests : EngineTest
         SceneMessenger.Instance.Send("DropBody");
         Assert.Same(pinned, finished);
         Assert.Null(EasyTouchDrag.ConnectedBody);
+
+        Release();
+        box.rigidbody.isKinematic = false;
+        box.transform.eulerAngles = new Vector3(0, 0, 90);
+        box.rigidbody.centerOfMass = new Vector3(1, 0, 0);
+        drag.Set("_attachToCenterOfMass", true);
+        var at = box.transform.position;
+        Press(at);
+        var anchor = drag.Dragger.transform.TransformPoint(drag.Dragger.GetComponent<ConfigurableJoint>().anchor);
+        Assert.True(Vector2.Distance(at + new Vector3(0, 1, 0), anchor) < 1e-3f); // the body's own turn places its centre of mass
+        drag.gameObject.SetActive(false); // switching the dragger's owner off ends the drag
+        Assert.Same(box, finished);
+        Assert.Null(EasyTouchDrag.ConnectedBody);
     }
 
     [Fact]
     public void D2_TheDragIn2DRestoresDragAndGravity()
     {
-        GameObject ball = null;
+        GameObject ball = null, rock = null;
         EasyTouchDrag2D drag = null;
         Engine.Build(() =>
         {
@@ -65,7 +78,11 @@ public class DragAttachTests : EngineTest
             ball = Obj("Ball", new Vector3(-2, 0, 0), typeof(Rigidbody2D), typeof(CircleCollider2D));
             ball.tag = "Ball";
             ball.rigidbody2D.drag = 0.3f;
+            rock = Obj("Rock", new Vector3(3, 3, 0), typeof(Rigidbody2D), typeof(CircleCollider2D));
+            rock.rigidbody2D.isKinematic = true;
         });
+        GameObject finished = null;
+        EasyTouchDrag2D.OnDragFinish += g => finished = g;
         Press(ball.transform.position + new Vector3(0.2f, 0, 0));
         Assert.Equal(5f, ball.rigidbody2D.drag);
         Assert.Equal(0f, ball.rigidbody2D.gravityScale);
@@ -84,6 +101,11 @@ public class DragAttachTests : EngineTest
         Engine.Step(5);
         Assert.Equal(at.x, ball.transform.position.x, 3);
         Release();
+        Assert.Equal(0.3f, ball.rigidbody2D.drag); // restored though the joint was let go
+
+        finished = null;
+        Tap(rock.transform.position);
+        Assert.Null(finished); // a body of another tag is never taken up
     }
 
     GameObject _item, _slot, _base;
@@ -213,27 +235,36 @@ public class DragAttachTests : EngineTest
             cage = Obj("Cage", new Vector3(2, 1, 0));
             mouse.AddComponent<AttractingObject>().Set("_textureObject", texture.transform).Set("_countPointForFinish", 10)
                 .Set("_translateTexture", true).Set("_giveStarForJointing", true).Set("_sendAfterJointMessage", true)
-                .Set("_afterJointMessage", "mouseCaught").Set("_spriteSizeAfterJointing", new Vector3(2, 2, 2));
+                .Set("_afterJointMessage", "mouseCaught").Set("_spriteSizeAfterJointing", new Vector3(2, 2, 2)).Set("_angularOfFinishState", 10f)
+                .Set("_sendAfterBreakJointMessage", true).Set("_afterBreakJointMessage", "mouseFreed");
         });
         var sent = new System.Collections.Generic.List<string>();
-        foreach (var name in new[] { "Cage", "IncrementScore", "DecrementScore", "mouseCaught" })
+        foreach (var name in new[] { "Cage", "IncrementScore", "DecrementScore", "mouseCaught", "mouseFreed" })
         {
             var n = name;
             SceneMessenger.Instance.Subscribe(n, m => sent.Add(n));
         }
         Engine.Step();
-        SceneMessenger.Instance.Send("Mouse", null, new[] { cage, mouse, Obj("Depth", new Vector3(0, 0, -3)), null });
+        var attract = new[] { cage, mouse, Obj("Depth", new Vector3(0, 0, -3)), null };
+        SceneMessenger.Instance.Send("Mouse", null, attract);
         Assert.True(mouse.rigidbody.isKinematic);
         Engine.Step(15);
         Assert.True(Vector3.Distance(new Vector3(2, 1, -2), new Vector3(mouse.transform.position.x, mouse.transform.position.y, texture.transform.position.z)) < 1e-3f);
-        Assert.Equal(0f, mouse.transform.eulerAngles.z, 1);
+        Assert.Equal(10f, mouse.transform.eulerAngles.z, 1);
         Assert.True(Vector3.Distance(new Vector3(2, 2, 2), texture.GetComponent<tk2dSprite>().scale) < 1e-3f);
         Assert.Equal(new[] { "Cage", "IncrementScore", "mouseCaught" }, sent);
 
         Tap(mouse.transform.position);
         Assert.False(mouse.rigidbody.isKinematic);
         Assert.Equal(1f, texture.transform.position.z, 3);
-        Assert.Equal("DecrementScore", sent.Last());
+        Assert.Equal(new[] { "DecrementScore", "mouseFreed" }, sent.Skip(3));
+
+        mouse.GetComponent<AttractingObject>().Set("_translateTexture", false);
+        SceneMessenger.Instance.Send("Mouse", null, attract);
+        Engine.Step(15);
+        Assert.True(Vector3.Distance(new Vector3(2, 2, 2), texture.GetComponent<tk2dSprite>().scale) < 1e-3f); // no second growth
+        Tap(mouse.transform.position);
+        Assert.Equal(new[] { "DecrementScore", "mouseFreed" }, sent.Skip(sent.Count - 2)); // the star is taken back without a texture shift
     }
 }
 
@@ -264,6 +295,8 @@ public class DragAttachTests2 : EngineTest
         Assert.False(hose.rigidbody.isKinematic);
         Assert.Equal(new Vector3(2, 2, 1), hose.transform.localScale);
         Assert.Equal(-1f, hose.transform.position.z);
+        hose.GetComponent<ActiveKinematicObject>().enabled = false; // switched off and on again, it still returns
+        hose.GetComponent<ActiveKinematicObject>().enabled = true;
         hose.transform.position = new Vector3(-3, 0, -1);
         Engine.Pointer(Screen(hose.transform.position), true);
         Engine.Step(2);
@@ -348,6 +381,7 @@ public class DragAttachTests2 : EngineTest
         trailer.rigidbody2D.velocity = new Vector2(4, 0);
         Engine.Run(1.5f);
         Assert.Same(trailer.rigidbody2D, truck.GetComponent<HingeJoint2D>().connectedBody);
+        Assert.True(Mathf.Abs(truck.GetComponent<HingeJoint2D>().anchor.x - 0.5f) < 0.2f); // at the hitch, in the truck's own space
         Assert.Equal(1, hitched);
         SceneMessenger.Instance.Send("destroyHitchJoint");
         Engine.Step();
