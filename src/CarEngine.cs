@@ -176,11 +176,6 @@ public class CarEngine : MonoBehaviour {
 			untouchableObj.tag = "Untouchable";
 		}
 
-		SceneMessenger.Instance.Subscribe(_defaultPitchByMessage, DefaultPitch);
-		SceneMessenger.Instance.Subscribe(_pitchByMessage, PitchControll);
-
-		SceneMessenger.Instance.Subscribe(OnBrakeMessage, BrakeCar);
-		SceneMessenger.Instance.Subscribe(OnUnBrakeMessage, UnBrakeCar);
 		// Baseline for PitchControll and DefaultPitch, which scale relative to this value instead
 		// of compounding.
 		_normalPinch = _pinchModefer;
@@ -202,6 +197,12 @@ public class CarEngine : MonoBehaviour {
 
 		SceneMessenger.Instance.Subscribe("DoorNowOpen", DoorOpened);
 		SceneMessenger.Instance.Subscribe("DoorNowClose", DoorClosed);
+
+		SceneMessenger.Instance.Subscribe(_defaultPitchByMessage, DefaultPitch);
+		SceneMessenger.Instance.Subscribe(_pitchByMessage, PitchControll);
+
+		SceneMessenger.Instance.Subscribe(OnBrakeMessage, BrakeCar);
+		SceneMessenger.Instance.Subscribe(OnUnBrakeMessage, UnBrakeCar);
 	}
 
 	protected void OnDisable()
@@ -211,8 +212,7 @@ public class CarEngine : MonoBehaviour {
 		EasyTouch.On_SimpleTap -= StopEngine;
 		EasyTouch.On_TouchStart -= MakeCarKinematic;
 
-		// Unsubscribe takes the whole instance, so it also drops the handlers subscribed in Start;
-		// re-enabling restores only the door handlers.
+		// Unsubscribe takes the whole instance; OnEnable subscribes every handler again.
 		SceneMessenger.Instance.Unsubscribe(this);
 	}
 
@@ -230,7 +230,7 @@ public class CarEngine : MonoBehaviour {
 	{
 		// Records the drag origin only when the touch starts on a "Player" object and the body is
 		// dynamic.
-		if(_noDragCollectionMoving && !gameObject.rigidbody.isKinematic && gesture.pickObject != null && gesture.pickObject.tag == "Player")
+		if(_noDragCollectionMoving && !(_2D ? _2DrigidbodyDrag.isKinematic : gameObject.rigidbody.isKinematic) && gesture.pickObject != null && gesture.pickObject.tag == "Player")
 		{
 			_moveCar = true;
 			_carClickPoint = gesture.position;
@@ -291,6 +291,8 @@ public class CarEngine : MonoBehaviour {
 		{
 			_moveCar = false;
 		}
+		// The touch has ended, so FixedUpdate's damping stops with it.
+		_gesture = null;
 
 		// Releasing before the engine caught cancels the crank and plays the starter-stop sound.
 		if(!_isWorked && _startingTry)
@@ -555,7 +557,8 @@ public class CarEngine : MonoBehaviour {
 
 	private void FixedUpdate()
 	{
-		if(!_isWorked)
+		// The speed cap, the touch damping and the speed events act on the 3D body.
+		if(!_isWorked || _2D)
 			return;
 
 		// Clamps speed to _MaxSpeed while keeping direction; magnitude is never negative, so the
@@ -682,13 +685,12 @@ public class CarEngine : MonoBehaviour {
 			{
 				float force = 0f;
 				// Force grows with drag distance over _gainzone and is capped at ±_force: with
-				// _force 0.1 and _gainzone 0.5, a 0.5 offset gives 0.01. The deadzone result is
-				// overwritten by the two checks below.
+				// _force 0.1 and _gainzone 0.5, a 0.5 offset gives 0.01. Inside the deadzone it is 0.
 				if(_carMovePoint.x > _carClickPoint.x - _deadzone && _carMovePoint.x < _carClickPoint.x + _deadzone)
 				{
 					force = 0f;
 				}
-				if(_carMovePoint.x < _carClickPoint.x)
+				else if(_carMovePoint.x < _carClickPoint.x)
 				{
 					force = -_force * (Mathf.Abs(_carClickPoint.x - _carMovePoint.x) / _gainzone) / 10;
 				}
@@ -706,7 +708,14 @@ public class CarEngine : MonoBehaviour {
 					force = _force;
 				}
 
-				rigidbody.AddForce(force, 0f, 0f, ForceMode.VelocityChange);
+				if(_2D)
+				{
+					_2DrigidbodyDrag.velocity += new Vector2(force, 0f);
+				}
+				else
+				{
+					rigidbody.AddForce(force, 0f, 0f, ForceMode.VelocityChange);
+				}
 			}
 
 			StartCoroutine("EngineVibration");

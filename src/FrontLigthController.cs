@@ -88,12 +88,14 @@ public class FrontLigthController : MonoBehaviour
 		{
 			Debug.LogError("Front lights sprite has not been assigned in " + gameObject.name);
 			Destroy(this);
+			return;
 		}
 
         if(_lightsCollider == null)
 		{
 			Debug.LogError("Front lights collider has not been assigned in " + gameObject.name);
 			Destroy(this);
+			return;
 		}
 
 		// Frame ids are looked up once by name so each toggle only assigns an integer id.

@@ -26,6 +26,7 @@ public class Horn : MonoBehaviour
 	private bool _useKeyControl;
 
 	private AudioSource _audioSource;
+	private bool _pressed;
 
 	/// <summary>
 	/// Starts with an empty handler so it can be invoked without a null check.
@@ -64,6 +65,7 @@ public class Horn : MonoBehaviour
 		}
 		
 		OnHornTap(gameObject);
+		_pressed = true;
 		_audioSource.clip = _hornSound;
 		
 		if (_loop)
@@ -83,9 +85,10 @@ public class Horn : MonoBehaviour
 		if (_audioSource != null && !_notStopWhenThrow)
 		{
 			
-			// Only a release over the horn collider stops the sound.
-			if (gesture.pickObject == _hornColliderGameObject)
+			// A release over the horn collider, or of the touch that pressed the horn, stops the sound.
+			if (gesture.pickObject == _hornColliderGameObject || _pressed)
 			{
+				_pressed = false;
 				_audioSource.Stop();
 				var obj = this.gameObject;
 				SceneMessenger.Instance.Send(StopMessage, this, obj);

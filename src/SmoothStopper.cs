@@ -64,12 +64,7 @@ public class SmoothStopper : MonoBehaviour {
 
     private void OnTouchUp(Gesture gesture)
     {
-        if (!gesture.pickObject)
-            return;
-
-        // Only releases over the car or its button clear the flag. Lifting the finger elsewhere
-        // keeps it set.
-        if (gesture.pickObject.tag == _player.tag || gesture.pickObject.name == "CarControlButton")
-            _touched = false;
+        // The touch on the car ends wherever the finger is lifted.
+        _touched = false;
     }
 }

@@ -38,10 +38,13 @@ public class TrackController : MonoBehaviour {
         }
 	        var _delta = Time.fixedDeltaTime;
             var _newOffset = _textureOffset.x;
-	        // Taking one off stops the offset growing without bound, and with repeat wrap the look
-	        // is unchanged.
+	        // Taking one off or adding one stops the offset growing without bound, and with repeat
+	        // wrap the look is unchanged.
 	        if (_newOffset >= 1) {
 	            _newOffset--;
+	        }
+	        if (_newOffset <= -1) {
+	            _newOffset++;
 	        }
 	        // With rpm 60, step 0.02, radius 0.5 and coef 1, the offset shifts by 0.6 per step.
 	        // Positive rpm lowers it.

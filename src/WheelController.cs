@@ -48,7 +48,7 @@ public class WheelController : MonoBehaviour {
 	void Update () {
 		if (_wData == null || _wData.Col == null) return;
 
-		var _deltaTime = Time.fixedDeltaTime;
+		var _deltaTime = Time.deltaTime;
 		var _datum = _wData;
 		WheelHit _hit;
 		var wheelLP = _datum.WheelTransform.localPosition;

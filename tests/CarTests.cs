@@ -103,17 +103,26 @@ public class CarTests : EngineTest
         {
             MainCamera();
             car = Obj("Car2D", Vector3.zero, typeof(Rigidbody2D), typeof(BoxCollider2D));
+            car.tag = "Player";
             car.GetComponent<BoxCollider2D>().size = new Vector2(3, 1);
             car.AddComponent<CarEngine>().Set("_2D", true).Set("_carBody", new[] { car }).Set("_drowner", new GameObject("Key"))
                 .Set("_engineStarter", new GameObject("Starter")).Set("_untouchableObjects", new GameObject[0])
-                .Set("_starterSound", _starterSound).Set("_starterStopSound", _starterStopSound);
+                .Set("_starterSound", _starterSound).Set("_starterStopSound", _starterStopSound).Set("_noDragCollectionMoving", true)
+                .Set("_engineStartSound", _startSound).Set("_engineWorkSound", _workSound);
         });
         Engine.Step();
         Press(car.transform.position);
         Engine.Run(0.16f);
         // The first push of the starting shake: 400 N on 1 kg for one 0.02 s step.
         Assert.Equal(8f, car.rigidbody2D.velocity.y, 3);
+        Engine.Run(2f);
         Release();
+        car.rigidbody2D.velocity = Vector2.zero;
+        Press(car.transform.position);
+        DragTo(car.transform.position + new Vector3(1, 0, 0), 10);
+        Assert.True(car.rigidbody2D.velocity.x > 0.05f, "a drag pushes the running 2D car");
+        Release();
+        Assert.False(Logged("Exception", ""));
     }
 
     [Fact]
@@ -135,6 +144,8 @@ public class CarTests : EngineTest
     public void C1_BrakeDoorsPitchAndSpeedRules()
     {
         Truck(t => t.rigidbody.drag = 0.5f);
+        _engine.enabled = false;
+        _engine.enabled = true; // switched off and on, it still takes the messages
         SceneMessenger.Instance.Send("brakeCar");
         Assert.Equal(100f, _body.drag);
         SceneMessenger.Instance.Send("unBrakeCar");
@@ -295,6 +306,10 @@ public class CarTests : EngineTest
         Press(_truck.transform.position);
         Engine.Step(5);
         Assert.True(_body.velocity.x > 3.9f, "a held car is not braked");
+        DragTo(new Vector3(4, 4, 0), 3);
+        Release(); // lifted off the car
+        Engine.Step(5);
+        Assert.True(_body.velocity.x < 3.9f * 0.9f, "braking resumes");
     }
 
     [Fact]
@@ -320,6 +335,11 @@ public class CarTests : EngineTest
         Release();
         Assert.False(horn.GetComponent<AudioSource>().isPlaying);
         Assert.Equal(new[] { "start", "stop:Horn" }, messages);
+        Press(horn.transform.position);
+        DragTo(new Vector3(4, 4, 0), 3); // slid off the horn before the release
+        Release();
+        Assert.False(horn.GetComponent<AudioSource>().isPlaying);
+        Assert.Equal("stop:Horn", messages.Last());
 
         component.Set("_notStopWhenThrow", true);
         Tap(horn.transform.position);
