@@ -37,8 +37,11 @@ public class AnimationController : MonoBehaviour
     private void Start()
     {
         _audioSource = gameObject.GetComponent<AudioSource>();
-        _audioSource.rolloffMode = AudioRolloffMode.Linear;
-        _audioSource.maxDistance = 10000;
+        if (_audioSource)
+        {
+            _audioSource.rolloffMode = AudioRolloffMode.Linear;
+            _audioSource.maxDistance = 10000;
+        }
     }
 
     void On_TouchStart(Gesture gesture)

@@ -16,9 +16,9 @@ public class Combustion : MonoBehaviour {
 
     private IEnumerator CombustionTimer(){
 		var tmpCol = _burningObject.color;
-	    // The wait per step is computed once, from the first frame's deltaTime. Each step darkens
-	    // RGB by 0.01.
-	    var timeDecrement = ((_burningObject.color.r - 0.2f) / _burningTime) * Time.deltaTime;
+	    // Each step darkens RGB by 0.01, and the wait per step spreads the steps down to red 0.2
+	    // over _burningTime.
+	    var timeDecrement = _burningTime * 0.01f / (_burningObject.color.r - 0.2f);
 
         // Once red drops to 0.2, smoke bursts, the sprite hides, and 2 s later the rack's
         // rigidbodies turn dynamic and it is detached.

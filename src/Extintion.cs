@@ -134,10 +134,10 @@ public class Extintion : MonoBehaviour
                         OnExtintionFinish.Invoke(pair.FireCollider);
                 }
             }
-            else
+            else if (!pair.IsExtintionFinish)
             {
                 // increase emission rate of fire particles up to maximum if the process of extinguishing is 
-                // not going on and the fire is invisible
+                // not going on and the fire is not put out
                 if (pair.Fire.emissionRate < pair.MaxFireEmissionRate)
                     pair.Fire.emissionRate += (pair.MaxFireEmissionRate / pair.ExtintionTime) * Time.deltaTime;
             }
@@ -166,6 +166,10 @@ public class Extintion : MonoBehaviour
     {
         foreach(FireSmokePair currPair in FireSmokePairs)
         {
+            // Only a pair being put out is checked, so one not sprayed neither stops the pass nor
+            // gets a stop event.
+            if (!currPair.IsExtintionNow)
+                continue;
             // The stamp is read before the wait; if no collision wrote a newer time within
             // _extintionCheckTime, spraying is taken as stopped.
             float tmp = currPair.ExtingtionProgressTime;

@@ -333,7 +333,7 @@ public class HosePipe :MonoBehaviour
 			uv = uv
 		};
 		
-		mesh.SetTriangles(indices, 0);
+		mesh.SetTriangleStrip(indices, 0);
 		
 		mesh.RecalculateNormals();
 		

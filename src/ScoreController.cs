@@ -61,6 +61,13 @@ public class ScoreController : MonoBehaviour {
         get { return _starsToShow; }
     }
 
+    void OnEnable()
+    {
+		SceneMessenger.Instance.Subscribe(_incrementScoreMessage, IncrementScore);
+		SceneMessenger.Instance.Subscribe(_decrementScoreMessage, DecrementScore);
+		SceneMessenger.Instance.Subscribe(_finishAchievedMessage, FinishAchieved);
+    }
+
     void OnDisable()
     {
         SceneMessenger.Instance.Unsubscribe(this);
@@ -73,10 +80,6 @@ public class ScoreController : MonoBehaviour {
 
 	void Start () 
 	{
-		SceneMessenger.Instance.Subscribe(_incrementScoreMessage, IncrementScore);
-		SceneMessenger.Instance.Subscribe(_decrementScoreMessage, DecrementScore);
-		SceneMessenger.Instance.Subscribe(_finishAchievedMessage, FinishAchieved);
-
 		// The names matter: Update finds stars by the path "Star{i}/AnimatedStar". At least one
 		// star is required, since _stars[0] is read below.
 		for (int i = 0; i < _overallStars; i++)

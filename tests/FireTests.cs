@@ -24,7 +24,13 @@ public class FireTests : EngineTest
             smoke = Obj("Smoke", new Vector3(3, 1, 0), typeof(ParticleSystem)).GetComponent<ParticleSystem>();
             smoke.emissionRate = 3;
             extintion = water.gameObject.AddComponent<Extintion>();
-            extintion.FireSmokePairs = new[] { new Extintion.FireSmokePair { Fire = fire, Smoke = smoke, FireCollider = fireCollider, ExtintionTime = 1, SmokeFadeoutTime = 1 } };
+            var other = new Extintion.FireSmokePair // earlier in the list and never sprayed
+            {
+                Fire = Obj("Fire2", new Vector3(3, 5, 0), typeof(ParticleSystem)).GetComponent<ParticleSystem>(),
+                Smoke = Obj("Smoke2", new Vector3(3, 6, 0), typeof(ParticleSystem)).GetComponent<ParticleSystem>(),
+                FireCollider = Obj("FireZone2", new Vector3(3, 5, 0), typeof(BoxCollider)),
+            };
+            extintion.FireSmokePairs = new[] { other, new Extintion.FireSmokePair { Fire = fire, Smoke = smoke, FireCollider = fireCollider, ExtintionTime = 1, SmokeFadeoutTime = 1 } };
             water.gameObject.SetActive(false);
             Obj("Hose").AddComponent<SendMessageActivator>().Set("_message", "waterOn").Set("_actor", water.gameObject);
         });
@@ -54,6 +60,7 @@ public class FireTests : EngineTest
         Assert.True(smoke.emissionRate < 3, "the smoke fades after the fire");
         Engine.Run(1.2f);
         Assert.False(smoke.gameObject.activeSelf);
+        Assert.True(fire.emissionRate <= 0, "a fire put out stays out");
     }
 
     GameObject Fireman(out FiremanController fireman)
@@ -133,6 +140,7 @@ public class FireTests : EngineTest
         Assert.Equal(12, renderer.bones.Length);
         Assert.Equal(100, renderer.sharedMesh.vertexCount);
         Assert.All(renderer.sharedMesh.boneWeights, w => Assert.Equal(1f, w.weight0 + w.weight1 + w.weight2 + w.weight3, 4));
+        Assert.Equal(98 * 3, renderer.sharedMesh.triangles.Length); // a strip of 98 triangles
         Assert.Null(renderer.bones[0].GetComponent<HingeJoint>());
         var joint = renderer.bones[5].GetComponent<HingeJoint>();
         Assert.Same(renderer.bones[4].rigidbody, joint.connectedBody);
@@ -163,11 +171,12 @@ public class FireTests : EngineTest
             shelf = Obj("Shelf", default, typeof(Rigidbody));
             shelf.rigidbody.isKinematic = true;
             shelf.transform.parent = rack.transform;
-            Obj("Fire").AddComponent<Combustion>().Set("_burningObject", burning).Set("_smoke", smoke).Set("_rackParent", rack).Set("_burningTime", 1f);
+            Obj("Fire").AddComponent<Combustion>().Set("_burningObject", burning).Set("_smoke", smoke).Set("_rackParent", rack).Set("_burningTime", 5f);
         });
-        Engine.Run(0.5f);
-        Assert.InRange(burning.color.r, 0.2f, 0.9f);
-        Engine.Run(1f);
+        Engine.Run(2.5f);
+        Assert.InRange(burning.color.r, 0.2f, 0.9f); // still burning halfway through its 5 s
+        Assert.True(burning.renderer.enabled);
+        Engine.Run(3.5f);
         Assert.Equal(50, smoke.Emitted);
         Assert.False(burning.renderer.enabled);
         Assert.True(shelf.rigidbody.isKinematic);
@@ -269,6 +278,8 @@ public class FireTests : EngineTest
         var finished = false;
         SceneMessenger.Instance.Subscribe(ScoreController.FINISH_SCENE_MESSAGE, m => finished = true);
         Engine.Step();
+        score.enabled = false;
+        score.enabled = true; // switched off and on, it still counts
         var star0 = GameObject.Find("Star0/AnimatedStar").GetComponent<tk2dSpriteAnimator>();
         float middle = (GameObject.Find("Star0").transform.position.x + GameObject.Find("Star1").transform.position.x) / 2;
         Assert.Equal(-0.057f, middle, 3); // centred on screen, less the offset from the bounds
@@ -333,6 +344,7 @@ public class FireTests : EngineTest
             camera = Obj("PhotoCamera", new Vector3(2, 1, 0), typeof(BoxCollider), typeof(Animation), typeof(AudioSource));
             camera.animation.AddClip(new AnimationClip { length = 0.5f }, "CameraFlash");
             camera.AddComponent<AnimationController>().Set("_sound", flash).Set("_wapMode", WrapMode.Loop);
+            Obj("Lamp").AddComponent<AnimationController>(); // silent: no AudioSource
         });
         Engine.Run(0.4f);
         Assert.Empty(dog.GetComponent<Animator>().Triggers);
@@ -347,5 +359,6 @@ public class FireTests : EngineTest
         Release();
         Assert.False(camera.audio.isPlaying);
         Assert.Equal(WrapMode.Once, camera.animation.wrapMode);
+        Assert.False(Logged("Exception", ""));
     }
 }

@@ -277,7 +277,14 @@ namespace UnityEngine
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public Bounds bounds { get; set; }
         public int vertexCount => vertices.Length;
-        public void SetTriangles(int[] t, int submesh) => _triangles = t;
+        public void SetTriangles(int[] t, int submesh)
+        {
+            if (t.Length % 3 != 0) { Debug.LogError("Failed setting triangles. The number of supplied triangle indices must be a multiple of 3."); return; }
+            _triangles = t;
+        }
+        /// <summary>Each index after the first two makes a triangle with the two before it, every other one turned round.</summary>
+        public void SetTriangleStrip(int[] s, int submesh) =>
+            _triangles = Enumerable.Range(0, Math.Max(0, s.Length - 2)).SelectMany(i => i % 2 == 0 ? new[] { s[i], s[i + 1], s[i + 2] } : new[] { s[i + 1], s[i], s[i + 2] }).ToArray();
         public void RecalculateNormals() => normals = vertices.Select(_ => Vector3.back).ToArray();
         public void RecalculateBounds()
         {
