@@ -64,9 +64,10 @@ public class BackButton : MonoBehaviour
 
 	private void ButtonRelease(Gesture gesture)
 	{
-		// _isButtonPicked is never cleared, so any later touch-up also replays the fade-in.
+		// Only the release of a press on the button fades it back in.
 		if (_isButtonPicked)
 		{
+			_isButtonPicked = false;
 			_backButtonAnimation.Play("BackButtonFadeIn");
 		}
     }

@@ -157,8 +157,8 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         InitScrollableObjects();
         camera.orthographic = true;
         _startPosition = transform.position;
-        // When no player body is assigned, following is switched off for good. Only one rigidbody
-        // is cached, picked by _2D.
+        // When no player body, or none with the rigidbody picked by _2D, is assigned, following is
+        // switched off. Only that one rigidbody is cached.
         if (_followPlayer) {
             GameObject gameObject = GameObject.FindGameObjectWithTag("Player");
             if (_playerBody == null) {
@@ -168,11 +168,14 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             if (_playerBody.rigidbody != null || _playerBody.rigidbody2D != null) {
                 if (_2D) {
                     _rigidbody2D = _playerBody.rigidbody2D;
+                    _followPlayer = _rigidbody2D != null;
                     return;
                 }
                 _rigidbody3D = _playerBody.rigidbody;
+                _followPlayer = _rigidbody3D != null;
                 return;
             }
+            _followPlayer = false;
         }
     }
 
@@ -183,10 +186,6 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
 
     protected void Start()
     {
-        SceneMessenger.Instance.Subscribe(_boundTurnOnMessageForCamera, TurnOnTemporaryBounds);
-        SceneMessenger.Instance.Subscribe(_boundTurnOffMessageForCamera, TurnOffTemporaryBounds);
-        SceneMessenger.Instance.Subscribe(_followPlayerMessage, FollowPlayerSwitch);
-        SceneMessenger.Instance.Subscribe(_followPointMessage, FollowPointSwitch);
         // Pixels per world unit, taken from the screen height over the fixed 6-unit view height.
         // At 768 pixels high that is 128.
         _pixelPerMeter = GetPointPerMeter();
@@ -229,6 +228,10 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         EasyTouch.On_TouchStart += ScrollTouchStart;
         EasyTouch.On_TouchDown += ScrollTouch;
         EasyTouch.On_TouchUp += ScrollTouchEnd;
+        SceneMessenger.Instance.Subscribe(_boundTurnOnMessageForCamera, TurnOnTemporaryBounds);
+        SceneMessenger.Instance.Subscribe(_boundTurnOffMessageForCamera, TurnOffTemporaryBounds);
+        SceneMessenger.Instance.Subscribe(_followPlayerMessage, FollowPlayerSwitch);
+        SceneMessenger.Instance.Subscribe(_followPointMessage, FollowPointSwitch);
     }
 
     public void OnDisable()
@@ -279,7 +282,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         // Only bodies with a Rigidbody2D update the no-follow flag. Touching anything else leaves
         // it as it was.
         if (_touchedGameObject.rigidbody2D != null) {
-            if (!_followingPlayerIfTouchOver && _touchedGameObject.rigidbody2D != _playerBody) {
+            if (!_followingPlayerIfTouchOver && _touchedGameObject != _playerBody) {
                 _touchedNoFollowObject = true;
             }
             else {
@@ -483,9 +486,9 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             Debug.LogWarning("Incorrect bounds");
             return;
         }
-        // Keeps the current bounds so that TurnOffTemporaryBounds can put them back. Only Left and
-        // Right are replaced.
-        _tempBounds = new CameraBounds {
+        // Keeps the current bounds so that TurnOffTemporaryBounds can put them back, unless
+        // temporary bounds are already on. Only Left and Right are replaced.
+        if (!_isDynamicBounds) _tempBounds = new CameraBounds {
             Left = _bounds.Left,
             Right = _bounds.Right,
             Bottom = _bounds.Bottom,
@@ -507,7 +510,8 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         if (_followPoint) {
             _followPoint = false;
         }
-        _followPlayer = true;
+        // Only a player body whose rigidbody was cached can be followed.
+        _followPlayer = _2D ? _rigidbody2D != null : _rigidbody3D != null;
     }
 
     private void FollowPointSwitch(SceneMessage message)

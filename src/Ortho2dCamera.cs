@@ -111,6 +111,8 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 						_rigidbody3D = _playerBody.rigidbody;
 					}
 				}
+				// A body without the rigidbody picked by _2D is not followed either.
+				_followPlayer = _2D ? _rigidbody2D != null : _rigidbody3D != null;
 			}
 			else{
 				_followPlayer = false;
@@ -124,11 +126,6 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 
     protected void Start()
     {
-        SceneMessenger.Instance.Subscribe(_boundTurnOnMessageForCamera, TurnOnTemporaryBounds);
-        SceneMessenger.Instance.Subscribe(_boundTurnOffMessageForCamera, TurnOffTemporaryBounds);
-        SceneMessenger.Instance.Subscribe(_followPlayerMessage, FollowPlayerSwitch);
-        SceneMessenger.Instance.Subscribe(_followPointMessage, FollowPointSwitch);
-
 		_pixelPerMeter = GetPointPerMeter();
 
         // Scales with screen height against 768 px. On a 1536 px screen, 0.1 becomes 0.2.
@@ -144,7 +141,7 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
         // Screen width in world units. At 1024x768 that is 1024 * 6 / 768 = 8.
         float convertedWidth = Screen.width * UnitsHeight / Screen.height;
 		if (_playerBodyCollider != null) {
-            if (!_playerBodyCollider.collider) {
+            if (_2D ? !_playerBodyCollider.collider2D : !_playerBodyCollider.collider) {
                 _delta = 0.0f;
             }
             else {
@@ -185,6 +182,10 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 		EasyTouch.On_TouchStart += ScrollTouchStart;
 		EasyTouch.On_TouchDown += ScrollTouch;
 		EasyTouch.On_TouchUp += ScrollTouchEnd;
+        SceneMessenger.Instance.Subscribe(_boundTurnOnMessageForCamera, TurnOnTemporaryBounds);
+        SceneMessenger.Instance.Subscribe(_boundTurnOffMessageForCamera, TurnOffTemporaryBounds);
+        SceneMessenger.Instance.Subscribe(_followPlayerMessage, FollowPlayerSwitch);
+        SceneMessenger.Instance.Subscribe(_followPointMessage, FollowPointSwitch);
 	}
 
 	public void OnDisable() {
@@ -483,9 +484,9 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 			return;
 		}
 
-		// Saves the current bounds for TurnOffTemporaryBounds to restore. Only Left and Right are
-		// replaced.
-		_tempBounds = new CameraBounds {
+		// Saves the current bounds for TurnOffTemporaryBounds to restore, unless temporary bounds
+		// are already on. Only Left and Right are replaced.
+		if (!_isDynamicBounds) _tempBounds = new CameraBounds {
             Left   = _bounds.Left,
             Right  = _bounds.Right,
             Bottom = _bounds.Bottom,
@@ -505,7 +506,8 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 		if (_followPoint) {
 			_followPoint = false;
 		}
-		_followPlayer = true;
+		// Only a player body whose rigidbody was cached can be followed.
+		_followPlayer = _2D ? _rigidbody2D != null : _rigidbody3D != null;
 	}
 
 	private void FollowPointSwitch(SceneMessage message) {

@@ -17,7 +17,7 @@ public class TemporaryBoundsController : MonoBehaviour {
 	private string _boundTurnOnMessageForCamera = "OnBoundsTurnOn";
 	private string _boundTurnOffMessageForCamera = "OnBoundsTurnOff";
 	
-	private void Start () {
+	private void OnEnable () {
 		SceneMessenger.Instance.Subscribe(_turnBoundsOnMessage, TurnBoundsOn);
 		SceneMessenger.Instance.Subscribe(_turnBoundsOffMessage, TurnBoundsOff);
 	}

@@ -66,6 +66,8 @@ public class CameraTests : EngineTest
         Assert.True(X < 1f, "the camera follows the player");
         _player.rigidbody.velocity = Vector3.zero;
 
+        _follow.enabled = false;
+        _follow.enabled = true; // switched off and on, it still takes the messages
         var point = Obj("Point", new Vector3(-6, 0, 0)).transform;
         SceneMessenger.Instance.Send("OnFollowPoint", null, point);
         Engine.Run(2f);
@@ -78,6 +80,21 @@ public class CameraTests : EngineTest
         SceneMessenger.Instance.Send("OnBoundsTurnOn", this);
         Assert.True(Logged("Warning", "Incorrect bounds"));
         onMove.RemoveEventHandler(null, handler);
+
+        MonoBehaviour flat = null;
+        Engine.Build(() =>
+        {
+            var balloon = Obj("Balloon", new Vector3(20, 0, 0), typeof(Rigidbody2D), typeof(BoxCollider2D));
+            balloon.GetComponent<BoxCollider2D>().size = new Vector2(2, 1);
+            flat = ((MonoBehaviour)Obj("Camera2D", default, typeof(Camera)).AddComponent(cameraType)).Set("_2D", true)
+                .Set("_playerBody", balloon).Set("_playerBodyCollider", balloon);
+            ((MonoBehaviour)Obj("CameraOfAnotherKind", default, typeof(Camera)).AddComponent(cameraType)).Set("_playerBody", balloon);
+            Obj("CameraWithoutPlayer", default, typeof(Camera)).AddComponent(cameraType);
+        });
+        SceneMessenger.Instance.Send("OnFollowPlayer");
+        Engine.Step(2);
+        Assert.Equal(3f, (float)flat.Get("_delta"), 3); // led by half the view less half the 2D body
+        Assert.False(Logged("Exception", "")); // a body without the matching rigidbody, or none, is not followed
     }
 
     [Fact]
@@ -101,6 +118,10 @@ public class CameraTests : EngineTest
         SceneMessenger.Instance.Send("TurnBoundsOff");
         Assert.False(temporary.LeftBound.activeSelf);
         Assert.Same(_right, ((CameraBounds)_follow.Get("_bounds")).Right);
+        temporary.enabled = false;
+        temporary.enabled = true;
+        SceneMessenger.Instance.Send("TurnBoundsOn"); // switched off and on, it still answers
+        Assert.True(temporary.LeftBound.activeSelf);
     }
 
     [Fact]
