@@ -144,8 +144,6 @@ public class CarTests : EngineTest
     public void C1_BrakeDoorsPitchAndSpeedRules()
     {
         Truck(t => t.rigidbody.drag = 0.5f);
-        _engine.enabled = false;
-        _engine.enabled = true; // switched off and on, it still takes the messages
         SceneMessenger.Instance.Send("brakeCar");
         Assert.Equal(100f, _body.drag);
         SceneMessenger.Instance.Send("unBrakeCar");

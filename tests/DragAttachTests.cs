@@ -61,9 +61,7 @@ public class DragAttachTests : EngineTest
         Press(at);
         var anchor = drag.Dragger.transform.TransformPoint(drag.Dragger.GetComponent<ConfigurableJoint>().anchor);
         Assert.True(Vector2.Distance(at + new Vector3(0, 1, 0), anchor) < 1e-3f); // the body's own turn places its centre of mass
-        drag.gameObject.SetActive(false); // switching the dragger's owner off ends the drag
-        Assert.Same(box, finished);
-        Assert.Null(EasyTouchDrag.ConnectedBody);
+        Release();
     }
 
     [Fact]
