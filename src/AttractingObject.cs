@@ -50,7 +50,6 @@ public class AttractingObject : MonoBehaviour
 
   protected bool _unkinemate = true;
 
-  private Vector3 _startScale;
   private tk2dSprite _sprite;
 
   private bool _bodyJointed = false;
@@ -229,10 +228,6 @@ public class AttractingObject : MonoBehaviour
   {
     _textureStartZCoor = _textureObject.transform.position.z;
     _sprite = _textureObject.GetComponent<tk2dSprite>();
-    if (_sprite != null)
-    {
-      _startScale = _sprite.scale;
-    }
   }
 
   protected virtual void TurnAndMoveToFinishState()
