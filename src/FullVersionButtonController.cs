@@ -22,15 +22,15 @@ public class FullVersionButtonController : MonoBehaviour
 		// Commit must run before reading the bounds, otherwise the width is that of the previous
 		// text.
 		Text.GetComponent<tk2dTextMesh>().Commit();
-		float x = Text.renderer.bounds.size.x;
-		Text.transform.position = new Vector3(base.transform.position.x, base.transform.position.y, Text.transform.position.z);
-		Bar.transform.position = new Vector3(Text.transform.position.x, base.transform.position.y, Bar.transform.position.z);
-		Left.transform.position = new Vector3(Bar.transform.position.x - x / 2f, base.transform.position.y, Left.transform.position.z);
-		Right.transform.position = new Vector3(Bar.transform.position.x + x / 2f, base.transform.position.y, Right.transform.position.z);
+		float textWidth = Text.renderer.bounds.size.x;
+		Text.transform.position = new Vector3(transform.position.x, transform.position.y, Text.transform.position.z);
+		Bar.transform.position = new Vector3(Text.transform.position.x, transform.position.y, Bar.transform.position.z);
+		Left.transform.position = new Vector3(Bar.transform.position.x - textWidth / 2f, transform.position.y, Left.transform.position.z);
+		Right.transform.position = new Vector3(Bar.transform.position.x + textWidth / 2f, transform.position.y, Right.transform.position.z);
 		// Stretches the bar to the caption width; for example, a caption 4 units wide over a
 		// 2-unit bar gives an x scale of 2.
-		Bar.transform.localScale = new Vector3(x / Bar.renderer.bounds.size.x, 1f, 1f);
-		((BoxCollider)base.collider).size = new Vector3(x + Left.renderer.bounds.size.x + Right.renderer.bounds.size.x, Bar.renderer.bounds.size.y, 1f);
+		Bar.transform.localScale = new Vector3(textWidth / Bar.renderer.bounds.size.x, 1f, 1f);
+		((BoxCollider)collider).size = new Vector3(textWidth + Left.renderer.bounds.size.x + Right.renderer.bounds.size.x, Bar.renderer.bounds.size.y, 1f);
 	}
 
 	/// <summary>
@@ -57,21 +57,21 @@ public class FullVersionButtonController : MonoBehaviour
 
 	private void OnTouchStart(Gesture gesture)
 	{
-		if (gesture.pickObject == base.gameObject)
+		if (gesture.pickObject == gameObject)
 		{
 			// A speed of 1 plays the clip forward; the touch-up handler sets -1 to run the same
 			// clip back.
-			base.gameObject.animation[base.animation.clip.name].speed = 1f;
-			base.gameObject.animation.Play();
+			animation[animation.clip.name].speed = 1f;
+			animation.Play();
 		}
 	}
 
 	private void OnTouchUp(Gesture gesture)
 	{
-		if (gesture.pickObject == base.gameObject)
+		if (gesture.pickObject == gameObject)
 		{
-			base.gameObject.animation[base.animation.clip.name].speed = -1f;
-			base.gameObject.animation.Play();
+			animation[animation.clip.name].speed = -1f;
+			animation.Play();
 		}
 	}
 }

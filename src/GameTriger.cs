@@ -17,7 +17,7 @@ public class GameTriger : MonoBehaviour
 
 	private void Start()
 	{
-		_collider = base.gameObject.GetComponent<Collider>();
+		_collider = gameObject.GetComponent<Collider>();
 		// Forced to a trigger at start so the collider never blocks bodies, whatever the scene
 		// setting.
 		_collider.isTrigger = true;
@@ -25,27 +25,27 @@ public class GameTriger : MonoBehaviour
 
 	private void OnTriggerEnter(Collider collider)
 	{
-		if (GameTriger.OnCollision != null)
+		if (OnCollision != null)
 		{
-			GameTriger.OnCollision(collider.gameObject, base.gameObject, true);
+			OnCollision(collider.gameObject, gameObject, true);
 		}
 	}
 
 	private void OnTriggerStay(Collider collider)
 	{
-		if (GameTriger.OnCollisionStay != null)
+		if (OnCollisionStay != null)
 		{
-			GameTriger.OnCollisionStay(collider.gameObject, base.gameObject, true);
+			OnCollisionStay(collider.gameObject, gameObject, true);
 		}
 	}
 
 	private void OnTriggerExit(Collider collider)
 	{
-		if (GameTriger.OnCollision != null)
+		if (OnCollision != null)
 		{
 			// Exit reuses OnCollision with false, so listeners must check the flag to tell enter
 			// from exit.
-			GameTriger.OnCollision(collider.gameObject, base.gameObject, false);
+			OnCollision(collider.gameObject, gameObject, false);
 		}
 	}
 }

@@ -15,13 +15,13 @@ public class HintController : MonoBehaviour
 	private void Start()
 	{
 		SceneMessenger.Instance.Subscribe(ChangeHintMessage, ChangeHint);
-		_hintSprite = base.gameObject.GetComponent<tk2dSprite>();
+		_hintSprite = GetComponent<tk2dSprite>();
 		_spriteNumber = 1;
 	}
 
 	private void ChangeHint(SceneMessage message)
 	{
-		base.animation.Play();
+		animation.Play();
 		// The message data must be a boxed int sprite id, otherwise the cast throws.
 		_spriteNumber = (int)message.Data;
 	}

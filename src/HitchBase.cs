@@ -77,8 +77,8 @@ public class HitchBase : MonoBehaviour
 
 	protected IEnumerator MoveBody()
 	{
-		// Both collider.transform and base.transform point to this object's transform.
-		Transform anchorTarget = base.gameObject.collider.transform;
+		// Both collider.transform and transform point to this object's transform.
+		Transform anchorTarget = collider.transform;
 		Transform anchorMovedObject = _movedBodyTrigger.transform;
 		if (!_isMoving)
 		{
@@ -106,14 +106,14 @@ public class HitchBase : MonoBehaviour
 				position = _movedBodyTrigger.transform.position;
 				yield return null;
 			}
-			Vector3 rotation = anchorTarget.position - base.gameObject.transform.position;
-			_movedRigidbody.transform.position += rotation;
+			Vector3 offset = anchorTarget.position - transform.position;
+			_movedRigidbody.transform.position += offset;
 			_movedRigidbody.isKinematic = false;
 			CreateJoint();
 			_isMoving = false;
 			// Parent must have a Rigidbody. Connecting and messaging happen only while it moves
 			// toward negative x, as in CreateJoint.
-			if (base.gameObject.transform.parent.rigidbody.velocity.x < 0f)
+			if (transform.parent.rigidbody.velocity.x < 0f)
 			{
 				if (_joint)
 				{
@@ -136,7 +136,7 @@ public class HitchBase : MonoBehaviour
 	{
 		// If the parent is not moving toward negative x, no joint is created and _joint keeps its
 		// old value.
-		if (base.gameObject.transform.parent.rigidbody.velocity.x < 0f)
+		if (transform.parent.rigidbody.velocity.x < 0f)
 		{
 			if (_fixedJoint)
 			{

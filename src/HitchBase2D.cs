@@ -67,7 +67,7 @@ public class HitchBase2D : MonoBehaviour
 
 	protected IEnumerator MoveBody()
 	{
-		Transform anchorTarget = base.gameObject.collider2D.transform;
+		Transform anchorTarget = collider2D.transform;
 		Transform anchorMovedObject = _movedBodyTrigger.transform;
 		if (!_isMoving)
 		{
@@ -87,8 +87,8 @@ public class HitchBase2D : MonoBehaviour
 				position = _movedBodyTrigger.transform.position;
 				yield return null;
 			}
-			Vector3 rotation = anchorTarget.position - base.gameObject.transform.position;
-			_movedRigidbody.transform.position += rotation;
+			Vector3 offset = anchorTarget.position - transform.position;
+			_movedRigidbody.transform.position += offset;
 			_movedRigidbody.isKinematic = false;
 			if (_distanceJoint)
 			{

@@ -90,8 +90,7 @@ public class Horn : MonoBehaviour
 			{
 				_pressed = false;
 				_audioSource.Stop();
-				var obj = this.gameObject;
-				SceneMessenger.Instance.Send(StopMessage, this, obj);
+				SceneMessenger.Instance.Send(StopMessage, this, gameObject);
 			}
 		}
 	}

@@ -19,15 +19,15 @@ public class LevelLoadFade : MonoBehaviour
 		if (!Look)
 		{
 			Look = true;
-			Texture2D texture2D = new Texture2D(1, 1);
-			texture2D.SetPixel(0, 0, color);
-			texture2D.Apply();
-			GameObject gameObject = new GameObject("Fade");
-			LevelLoadFade levelLoadFade = gameObject.AddComponent<LevelLoadFade>();
-			gameObject.AddComponent<GUITexture>();
-			gameObject.transform.position = new Vector3(0.5f, 0.5f, 1000f);
-			gameObject.guiTexture.texture = texture2D;
-			DontDestroyOnLoad(texture2D);
+			Texture2D texture = new Texture2D(1, 1);
+			texture.SetPixel(0, 0, color);
+			texture.Apply();
+			GameObject fade = new GameObject("Fade");
+			LevelLoadFade levelLoadFade = fade.AddComponent<LevelLoadFade>();
+			fade.AddComponent<GUITexture>();
+			fade.transform.position = new Vector3(0.5f, 0.5f, 1000f);
+			fade.guiTexture.texture = texture;
+			DontDestroyOnLoad(texture);
 			// A pending forced level replaces the request once and is then cleared.
 			if (!string.IsNullOrEmpty(ForceNextLevel))
 			{
@@ -50,50 +50,50 @@ public class LevelLoadFade : MonoBehaviour
 
 	private IEnumerator FadeIn(float fadeLength)
 	{
-		Color col = base.guiTexture.color;
+		Color col = guiTexture.color;
 		col.a = 0f;
-		base.guiTexture.color = col;
+		guiTexture.color = col;
 		float time = 0f;
 		while (time < fadeLength)
 		{
 			time += Time.deltaTime;
-			col = base.guiTexture.color;
+			col = guiTexture.color;
 			// Alpha rises from 0 to 1 over fadeLength; halfway through a 0.3 s fade it is 0.5.
 			col.a = Mathf.InverseLerp(0f, fadeLength, time);
-			base.guiTexture.color = col;
+			guiTexture.color = col;
 			yield return null;
 		}
-		col = base.guiTexture.color;
+		col = guiTexture.color;
 		col.a = 1f;
-		base.guiTexture.color = col;
+		guiTexture.color = col;
 		yield return null;
 	}
 
 	private IEnumerator FadeOut(float fadeLength)
 	{
-		Color col = base.guiTexture.color;
+		Color col = guiTexture.color;
 		col.a = 0f;
-		base.guiTexture.color = col;
+		guiTexture.color = col;
 		float time = 0f;
 		while (time < fadeLength)
 		{
 			time += Time.deltaTime;
-			col = base.guiTexture.color;
+			col = guiTexture.color;
 			// Reversed bounds make the alpha fall from 1 to 0 as time goes on.
 			col.a = Mathf.InverseLerp(fadeLength, 0f, time);
-			base.guiTexture.color = col;
+			guiTexture.color = col;
 			yield return null;
 		}
-		col = base.guiTexture.color;
+		col = guiTexture.color;
 		col.a = 0f;
-		base.guiTexture.color = col;
+		guiTexture.color = col;
 		yield return null;
 	}
 
 	public IEnumerator DoFade(string level, float fadeLength)
 	{
 		// Kept alive across loads so the coroutine survives the preloader scene change.
-		DontDestroyOnLoad(base.gameObject);
+		DontDestroyOnLoad(gameObject);
 		yield return StartCoroutine(FadeIn(fadeLength));
 		Application.LoadLevel("preloader");
 		yield return StartCoroutine(FadeOut(fadeLength));
@@ -101,8 +101,8 @@ public class LevelLoadFade : MonoBehaviour
 		StartCoroutine(FadeIn(fadeLength));
 		Application.LoadLevel(level);
 		StartCoroutine(FadeOut(fadeLength));
-		Destroy(base.gameObject);
-		Destroy(base.guiTexture.texture);
+		Destroy(gameObject);
+		Destroy(guiTexture.texture);
 		Look = false;
 	}
 }

@@ -105,11 +105,9 @@ public class Localization
     public static string Get(string key)
 	{
 		Dictionary<string, string> strings = Instance.Strings;
-		bool flag = strings.ContainsKey(key);
-		if (!flag)
+		if (!strings.ContainsKey(key))
 		{
-			bool flag2 = !Instance.Defaults.ContainsKey(key);
-			if (flag2)
+			if (!Instance.Defaults.ContainsKey(key))
 			{
 				return key;
 			}

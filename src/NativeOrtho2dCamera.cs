@@ -160,7 +160,6 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         // When no player body, or none with the rigidbody picked by _2D, is assigned, following is
         // switched off. Only that one rigidbody is cached.
         if (_followPlayer) {
-            GameObject gameObject = GameObject.FindGameObjectWithTag("Player");
             if (_playerBody == null) {
                 _followPlayer = false;
                 return;
@@ -191,7 +190,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         _pixelPerMeter = GetPointPerMeter();
         // Eases back at the same on-screen rate on any screen, using 768 pixels as the reference
         // height. At 1536 pixels high the speed doubles.
-        _smoothSpeed *= (float)Screen.height / 768f;
+        _smoothSpeed *= Screen.height / PixelsHeight;
         _cameraPositionZ = Camera.main.transform.position.z;
         _cameraPositionY = Camera.main.transform.position.y;
         if (_uniform) {
@@ -200,15 +199,15 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         // Width of the view in world units, since the screen height always spans 6 units. At
         // 1024x768 that is 1024 * 6 / 768 = 8 units, and with a 2-unit-wide player collider _delta
         // = 4 - 1 = 3.
-        float num = (float)Screen.width * 6f / (float)Screen.height;
+        float viewWidth = Screen.width * UnitsHeight / Screen.height;
         if (_playerBodyCollider != null) {
-            float num2 = (!_2D) ? _playerBodyCollider.collider.bounds.size.x : _playerBodyCollider.collider2D.bounds.size.x;
-            _delta = num / 2f - num2 / 2f;
+            float bodyWidth = _2D ? _playerBodyCollider.collider2D.bounds.size.x : _playerBodyCollider.collider.bounds.size.x;
+            _delta = viewWidth / 2f - bodyWidth / 2f;
         }
         else {
             _delta = 0f;
         }
-        _halfScreenWidth = (float)Screen.width / 2f / _pixelPerMeter;
+        _halfScreenWidth = Screen.width / 2f / _pixelPerMeter;
     }
 
     protected void Update()
@@ -266,14 +265,14 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         // where the camera is now.
         StopAllCoroutines();
         if (_2D) {
-            Collider2D collider2D = Physics2D.OverlapPoint(gesture.GetTouchToWordlPoint(Camera.main.transform.position.z), (int)EasyTouch.instance.pickableLayers);
-            _touchedGameObject = (collider2D != null) ? collider2D.gameObject : null;
+            Collider2D touchedCollider = Physics2D.OverlapPoint(gesture.GetTouchToWordlPoint(Camera.main.transform.position.z), EasyTouch.instance.pickableLayers);
+            _touchedGameObject = touchedCollider != null ? touchedCollider.gameObject : null;
         }
         else {
-            RaycastHit raycastHit;
-            Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(gesture.position.x, gesture.position.y, 0f)), out raycastHit, 1000f, (int)EasyTouch.GetPickableLayer());
-            if (raycastHit.transform != null) {
-                _touchedGameObject = raycastHit.transform.gameObject;
+            RaycastHit hit;
+            Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(gesture.position.x, gesture.position.y, 0f)), out hit, 1000f, EasyTouch.GetPickableLayer());
+            if (hit.transform != null) {
+                _touchedGameObject = hit.transform.gameObject;
             }
         }
         if (_touchedGameObject == null) {
@@ -291,7 +290,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         }
         // Scrolling starts only when the picked object is tagged Scrollable and is also in the
         // list gathered in Awake. Objects tagged after Awake never start a scroll.
-        if (!(gesture.pickObject == null) && !(_touchedGameObject.transform == null) && !(gesture.pickObject.tag != "Scrollable")) {
+        if (gesture.pickObject != null && _touchedGameObject.transform != null && gesture.pickObject.tag == "Scrollable") {
             for (int i = 0; i < _scrollableObjects.Length; i++) {
                 if (_touchedGameObject == _scrollableObjects[i]) {
                     if (_useScroll) {
@@ -341,20 +340,20 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
     {
         // A drag is ignored while the followed body moves faster than 0.2 units per second along
         // x.
-        if (_2D && Mathf.Abs(velocity) > 0.2f) {
+        if (_2D && Mathf.Abs(velocity) > FollowMinSpeed) {
             return;
         }
-        if (!_2D && Mathf.Abs(velocity) > 0.2f) {
+        if (!_2D && Mathf.Abs(velocity) > FollowMinSpeed) {
             return;
         }
         // Whatever y and z are passed in, the camera always ends at the y and z captured in Start.
-        Vector3 vector = new Vector3(0f, 0f, _cameraPositionZ - position.z);
-        Vector3 vector2 = new Vector3(0f, _cameraPositionY - position.y, 0f);
+        Vector3 toStartZ = new Vector3(0f, 0f, _cameraPositionZ - position.z);
+        Vector3 toStartY = new Vector3(0f, _cameraPositionY - position.y, 0f);
         transform.position = position;
-        transform.position += vector;
-        transform.position += vector2;
-        if (NativeOrtho2dCamera.OnMoveCamera != null) {
-            NativeOrtho2dCamera.OnMoveCamera(transform.position - _startPosition);
+        transform.position += toStartZ;
+        transform.position += toStartY;
+        if (OnMoveCamera != null) {
+            OnMoveCamera(transform.position - _startPosition);
         }
     }
 
@@ -366,14 +365,14 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             return;
         }
         Vector3 zero = Vector3.zero;
-        Vector3 vector = position;
-        vector.y = _cameraPositionY;
-        vector.z = _cameraPositionZ;
+        Vector3 target = position;
+        target.y = _cameraPositionY;
+        target.z = _cameraPositionZ;
         // The velocity starts at zero on every call, so each call moves only part of the remaining
         // distance rather than carrying speed across frames.
-        transform.position = Vector3.SmoothDamp(transform.position, vector, ref zero, smooth);
-        if (NativeOrtho2dCamera.OnMoveCamera != null) {
-            NativeOrtho2dCamera.OnMoveCamera(transform.position - _startPosition);
+        transform.position = Vector3.SmoothDamp(transform.position, target, ref zero, smooth);
+        if (OnMoveCamera != null) {
+            OnMoveCamera(transform.position - _startPosition);
         }
     }
 
@@ -387,7 +386,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             velocity = _rigidbody3D.velocity.x;
         }
         Vector3 zero = new Vector3(0f, 0f, 0f);
-        if (Math.Abs(velocity) > 0.2f) {
+        if (Math.Abs(velocity) > FollowMinSpeed) {
             // The camera follows only when the player is ahead of it in the direction of travel.
             // It never pulls back toward a player who is behind.
             if (_playerBody.transform.position.x < transform.position.x && Mathf.Sign(velocity) > 0f) {
@@ -421,7 +420,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             deltaX = float.MaxValue;
             // deltaX starts at MaxValue so the loop always runs at least once. It then steps each
             // frame until the camera is within 0.1 units of the anchor.
-            while (deltaX > 0.1f) {
+            while (deltaX > Accuracy) {
                 SmoothMoveCamera(_anchorPosition, _smoothSpeed);
                 deltaX = Math.Abs(transform.position.x - _anchorPosition.x);
                 yield return null;
@@ -433,7 +432,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         // world units, carries the camera on after release.
         toPosition.x -= gesture.deltaPosition.x * _magicDeltaTouch / _pixelPerMeter;
         deltaX = float.MaxValue;
-        while (deltaX > 0.1f) {
+        while (deltaX > Accuracy) {
             SmoothMoveCamera(toPosition, _smoothSpeed);
             deltaX = Math.Abs(transform.position.x - toPosition.x);
             yield return null;
@@ -446,20 +445,20 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         bool result = false;
         // A temporary bound marks the screen edge, so the camera centre stays half a screen width
         // inside it. Fixed bounds limit the centre itself.
-        float num = (!_isDynamicBounds) ? 0f : _halfScreenWidth;
+        float margin = _isDynamicBounds ? _halfScreenWidth : 0f;
         // The right bound is checked first and returns at once, so the left bound is only tested
         // when the right one is not crossed.
         if (_bounds.Right != null) {
-            if (transform.position.x > _bounds.Right.transform.position.x - num) {
+            if (transform.position.x > _bounds.Right.transform.position.x - margin) {
                 _anchorPosition = _bounds.Right.transform.position;
-                _anchorPosition.x -= num;
+                _anchorPosition.x -= margin;
                 return true;
             }
         }
         if (_bounds.Left != null) {
-            if (transform.position.x < _bounds.Left.transform.position.x + num) {
+            if (transform.position.x < _bounds.Left.transform.position.x + margin) {
                 _anchorPosition = _bounds.Left.transform.position;
-                _anchorPosition.x += num;
+                _anchorPosition.x += margin;
                 result = true;
             }
         }
@@ -470,13 +469,13 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
     {
         // Half the camera's pixel height over pixels per unit. With a full-screen camera this is
         // always 3 units, so the view is 6 units tall.
-        float num = (float)base.camera.pixelHeight / 2f;
-        base.camera.orthographicSize = num / _pixelPerMeter;
+        float halfHeight = camera.pixelHeight / 2f;
+        camera.orthographicSize = halfHeight / _pixelPerMeter;
     }
 
     protected float GetPointPerMeter()
     {
-        return (float)Screen.height / 6f;
+        return Screen.height / UnitsHeight;
     }
 
     private void TurnOnTemporaryBounds(SceneMessage message)
@@ -517,9 +516,9 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
     private void FollowPointSwitch(SceneMessage message)
     {
         // The message data is tried first, then the sender.
-        _pointTransform = (message.Data as Transform);
+        _pointTransform = message.Data as Transform;
         if (_pointTransform == null) {
-            _pointTransform = (message.Sender as Transform);
+            _pointTransform = message.Sender as Transform;
         }
         if (_pointTransform == null) {
             Debug.LogWarning("Incorrect point transform");
@@ -548,15 +547,15 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         // shown: red below 10, yellow below 30, otherwise green.
         _accum += Time.timeScale / Time.deltaTime;
         _frames++;
-        if (_timeleft > 0.0) {
+        if (_timeleft > 0f) {
             return;
         }
-        _fps = _accum / (float)_frames;
+        _fps = _accum / _frames;
         if (_fps < 10f) {
             _color = Color.red;
         }
         else {
-            _color = ((!(_fps < 30f)) ? Color.green : Color.yellow);
+            _color = _fps < 30f ? Color.yellow : Color.green;
         }
         // The counters restart after each interval, which defaults to 0.5 seconds.
         _timeleft = UpdateInterval;

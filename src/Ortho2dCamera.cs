@@ -145,7 +145,7 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
                 _delta = 0.0f;
             }
             else {
-                var pBody = _2D ? (float)_playerBodyCollider.collider2D.bounds.size.x
+                var pBody = _2D ? _playerBodyCollider.collider2D.bounds.size.x
                                : _playerBodyCollider.collider.bounds.size.x;
                 // Camera centre leads the body by this much, so the body's trailing edge sits at
                 // the screen edge. A width of 8 and a body of 2 give 3.
@@ -229,12 +229,12 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 
 		if(_2D){
 			var collider = Physics2D.OverlapPoint(gesture.GetTouchToWordlPoint(Camera.main.transform.position.z),
-				(int)EasyTouch.instance.pickableLayers);
+				EasyTouch.instance.pickableLayers);
 			_touchedGameObject = collider != null ? collider.gameObject : null;
 		}
 		else{
 			RaycastHit hit;
-			if (Physics.Raycast(EasyTouch.GetCamera().ScreenPointToRay(new Vector3(gesture.position.x, gesture.position.y, 0)), out hit, 1000, (int)EasyTouch.GetPickableLayer() )){
+			if (Physics.Raycast(EasyTouch.GetCamera().ScreenPointToRay(new Vector3(gesture.position.x, gesture.position.y, 0)), out hit, 1000, EasyTouch.GetPickableLayer() )){
 				_touchedGameObject = hit.transform.gameObject;
 			}else{
 				_scrolling = false;
@@ -369,8 +369,8 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 	private void FollowPlayer() {
         var calculatedCameraPosition = _playerBody.transform.position;
         var xSpeed = _2D ? _rigidbody2D.velocity.x : _rigidbody3D.velocity.x;
-        // Speeds up to 0.1 leave the camera where it is.
-        if (Math.Abs(xSpeed) > 0.1f) {
+        // Speeds up to FollowMinSpeed leave the camera where it is.
+        if (Math.Abs(xSpeed) > FollowMinSpeed) {
             calculatedCameraPosition.x += Math.Sign(xSpeed) * _delta;
 
             // _time falls from 1 to 0 over 2 seconds, and is reset to 1 when the direction
@@ -566,7 +566,7 @@ public class Ortho2dCamera : MonoBehaviourCachedTransform {
 		++_frames;
 
 		// _timeleft starts at 0, so the first frame closes an interval at once.
-		if (_timeleft > 0.0) return;
+		if (_timeleft > 0f) return;
 	
 		// Interval ended - update GUI text and start new interval
 		_fps = _accum / _frames;
