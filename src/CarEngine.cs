@@ -582,7 +582,7 @@ public class CarEngine : MonoBehaviour {
 		{
 			if(rigidbody.velocity.x < 0f)
 			{
-				if(_gesture.GetTouchToWordlPoint(0f, false, null).x - transform.position.x > 0f)
+				if(_gesture.GetTouchToWordlPoint(0f).x - transform.position.x > 0f)
 				{
 					rigidbody.AddForce(-rigidbody.velocity.x / _breakCoeff, 0f, 0f, ForceMode.VelocityChange);
 				}
@@ -590,7 +590,7 @@ public class CarEngine : MonoBehaviour {
 
 			if(rigidbody.velocity.x > 0f)
 			{
-				if(_gesture.GetTouchToWordlPoint(0f, false, null).x - transform.position.x < 0f)
+				if(_gesture.GetTouchToWordlPoint(0f).x - transform.position.x < 0f)
 				{
 					rigidbody.AddForce(-rigidbody.velocity.x / _breakCoeff, 0f, 0f, ForceMode.VelocityChange);
 				}

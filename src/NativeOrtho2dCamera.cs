@@ -364,13 +364,13 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         if (Time.time < 3f) {
             return;
         }
-        Vector3 zero = Vector3.zero;
+        Vector3 dampVelocity = Vector3.zero;
         Vector3 target = position;
         target.y = _cameraPositionY;
         target.z = _cameraPositionZ;
         // The velocity starts at zero on every call, so each call moves only part of the remaining
         // distance rather than carrying speed across frames.
-        transform.position = Vector3.SmoothDamp(transform.position, target, ref zero, smooth);
+        transform.position = Vector3.SmoothDamp(transform.position, target, ref dampVelocity, smooth);
         if (OnMoveCamera != null) {
             OnMoveCamera(transform.position - _startPosition);
         }
@@ -385,7 +385,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
         else {
             velocity = _rigidbody3D.velocity.x;
         }
-        Vector3 zero = new Vector3(0f, 0f, 0f);
+        Vector3 dampVelocity = Vector3.zero;
         if (Math.Abs(velocity) > FollowMinSpeed) {
             // The camera follows only when the player is ahead of it in the direction of travel.
             // It never pulls back toward a player who is behind.
@@ -403,7 +403,7 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             else {
                 // Smooth time shrinks as speed grows. With the default 0.1 at speed 2, it is 0.1 /
                 // (2 * 5) = 0.01.
-                transform.position = Vector3.SmoothDamp(new Vector3(transform.position.x, transform.position.y, transform.position.z), new Vector3(position.x, transform.position.y, transform.position.z), ref zero, _timeToRemoveSmooth / (Mathf.Abs(velocity) * 5f));
+                transform.position = Vector3.SmoothDamp(new Vector3(transform.position.x, transform.position.y, transform.position.z), new Vector3(position.x, transform.position.y, transform.position.z), ref dampVelocity, _timeToRemoveSmooth / (Mathf.Abs(velocity) * 5f));
             }
         }
     }
@@ -437,7 +437,6 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             deltaX = Math.Abs(transform.position.x - toPosition.x);
             yield return null;
         }
-        yield break;
     }
 
     private bool OutOfBounds()

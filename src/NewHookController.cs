@@ -94,16 +94,16 @@ public class NewHookController : MonoBehaviour {
 
 	private void OnTouchDown (Gesture gesture)
 	{
-		Vector3 fixedPos = _park.transform.position, Start_v = gesture.GetTouchToWordlPoint(transform.position.z, true), inputGoal = Start_v;
-		float distance = Vector2.Distance(Start_v, _park.transform.position);
+		Vector3 fixedPos = _park.transform.position, touchPoint = gesture.GetTouchToWordlPoint(transform.position.z, true), inputGoal = touchPoint;
+		float distance = Vector2.Distance(touchPoint, _park.transform.position);
 		if (_touched)
 		{
 			if (distance > _maxLenght) {
 				// Clamps the goal onto the circle of radius _maxLenght around the park. Example:
-				// park (0,0), touch (3,4), reach 1 gives count 5 and goal (0.6,0.8).
-				float count = Mathf.Sqrt (Mathf.Pow(Start_v.x - fixedPos.x, 2) + Mathf.Pow(Start_v.y - fixedPos.y, 2));
-				inputGoal.x = fixedPos.x + _maxLenght * (Start_v.x - fixedPos.x) / count;
-				inputGoal.y = fixedPos.y + _maxLenght * (Start_v.y - fixedPos.y) / count;
+				// park (0,0), touch (3,4), reach 1 gives a touch distance of 5 and goal (0.6,0.8).
+				float touchDistance = Mathf.Sqrt (Mathf.Pow(touchPoint.x - fixedPos.x, 2) + Mathf.Pow(touchPoint.y - fixedPos.y, 2));
+				inputGoal.x = fixedPos.x + _maxLenght * (touchPoint.x - fixedPos.x) / touchDistance;
+				inputGoal.y = fixedPos.y + _maxLenght * (touchPoint.y - fixedPos.y) / touchDistance;
 				}
 			// Only a fraction of the gap is covered each touch-down event, so the hook trails the
 			// finger instead of jumping.

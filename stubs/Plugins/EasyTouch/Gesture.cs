@@ -12,9 +12,9 @@ public class Gesture
 	public GameObject pickObject;
 
 	/// <summary>The touch's world point at depth z from the camera, or at world z when worldZ is set.</summary>
-	public Vector3 GetTouchToWordlPoint(float z, bool worldZ = false, Camera camera = null)
+	public Vector3 GetTouchToWordlPoint(float z, bool worldZ = false)
 	{
-		if (camera == null) camera = EasyTouch.GetCamera();
+		Camera camera = EasyTouch.GetCamera();
 		float depth = worldZ ? z - camera.transform.position.z : z;
 		return camera.ScreenToWorldPoint(new Vector3(position.x, position.y, depth));
 	}
