@@ -106,14 +106,14 @@ public class DevToolsController : MonoBehaviour
     {
         // FindChild throws if Panel or BuildTime is missing; only a missing Text component returns
         // early.
-        var T = transform.FindChild("Panel").FindChild("BuildTime").FindChild("Value").GetComponent<Text>();
-        if (T == null)
+        var buildTimeText = transform.FindChild("Panel").FindChild("BuildTime").FindChild("Value").GetComponent<Text>();
+        if (buildTimeText == null)
         {
             return;
         }
-        T.text = _buildTime.ToString("dd-MM-yyyy HH:mm:ss");
+        buildTimeText.text = _buildTime.ToString("dd-MM-yyyy HH:mm:ss");
         // The activate button shows the same text as the build time label.
-        ActivateButton.GetComponentInChildren<Text>().text = T.text;
+        ActivateButton.GetComponentInChildren<Text>().text = buildTimeText.text;
     }
 
     public string Platfrom

@@ -347,11 +347,11 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             return;
         }
         // Whatever y and z are passed in, the camera always ends at the y and z captured in Start.
-        Vector3 toStartZ = new Vector3(0f, 0f, _cameraPositionZ - position.z);
-        Vector3 toStartY = new Vector3(0f, _cameraPositionY - position.y, 0f);
+        Vector3 positionZ = new Vector3(0f, 0f, _cameraPositionZ - position.z);
+        Vector3 positionY = new Vector3(0f, _cameraPositionY - position.y, 0f);
         transform.position = position;
-        transform.position += toStartZ;
-        transform.position += toStartY;
+        transform.position += positionZ;
+        transform.position += positionY;
         if (OnMoveCamera != null) {
             OnMoveCamera(transform.position - _startPosition);
         }
@@ -365,12 +365,12 @@ public class NativeOrtho2dCamera : MonoBehaviourCachedTransform
             return;
         }
         Vector3 dampVelocity = Vector3.zero;
-        Vector3 target = position;
-        target.y = _cameraPositionY;
-        target.z = _cameraPositionZ;
+        Vector3 cameraPosition = position;
+        cameraPosition.y = _cameraPositionY;
+        cameraPosition.z = _cameraPositionZ;
         // The velocity starts at zero on every call, so each call moves only part of the remaining
         // distance rather than carrying speed across frames.
-        transform.position = Vector3.SmoothDamp(transform.position, target, ref dampVelocity, smooth);
+        transform.position = Vector3.SmoothDamp(transform.position, cameraPosition, ref dampVelocity, smooth);
         if (OnMoveCamera != null) {
             OnMoveCamera(transform.position - _startPosition);
         }
