@@ -10,14 +10,11 @@ public class IgnoresCollision : MonoBehaviour
 
 	private void Start()
 	{
-		IgnorableObjects[] array = colliders;
-		foreach (IgnorableObjects ignorableObjects in array)
+		foreach (IgnorableObjects ignorableObjects in colliders)
 		{
-			Collider[] firstObj = ignorableObjects.FirstObj;
-			foreach (Collider firstCollider in firstObj)
+			foreach (Collider firstCollider in ignorableObjects.FirstObj)
 			{
-				Collider[] secondObj = ignorableObjects.SecondObj;
-				foreach (Collider secondCollider in secondObj)
+				foreach (Collider secondCollider in ignorableObjects.SecondObj)
 				{
 					// When set, the ignore covers every collider on both game objects, not just
 					// the listed ones; for example, 2 and 3 colliders give 6 ignored pairs.

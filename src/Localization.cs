@@ -159,18 +159,17 @@ public class Localization
 		// Without a resolver, external entities and DTDs are not fetched while parsing.
 		xmlDocument.XmlResolver = null;
 		xmlDocument.LoadXml(data);
-		XmlNodeList elementsByTagName = xmlDocument.GetElementsByTagName("language");
-		foreach (XmlNode item in elementsByTagName)
+		foreach (XmlNode language in xmlDocument.GetElementsByTagName("language"))
 		{
 
-			if (item.Attributes == null) continue;
+			if (language.Attributes == null) continue;
 		
-			foreach (XmlAttribute attribute in item.Attributes)
+			foreach (XmlAttribute attribute in language.Attributes)
             {
                 // Each attribute of a language element becomes an entry, keyed by attribute name.
                 Strings[attribute.Name] = attribute.Value;
             }
-			var nameAttribute = item.Attributes["name"];
+			var nameAttribute = language.Attributes["name"];
 			if (nameAttribute != null)
 			{
 				// When several elements have a name attribute, the last one read sets Name.
