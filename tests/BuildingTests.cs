@@ -5,7 +5,7 @@ using Xunit;
 public class BuildingTests : EngineTest
 {
     [Fact]
-    public void D7_TheCraneHookGrabsAPieceCarriesItHomeAndLetsGo()
+    public void TheCraneHookGrabsAPieceCarriesItHomeAndLetsGo()
     {
         GameObject hook = null, park = null, piece = null;
         Engine.Build(() =>
@@ -56,7 +56,7 @@ public class BuildingTests : EngineTest
     }
 
     [Fact]
-    public void D8_ATouchedPieceSlidesOntoItsPlace()
+    public void ATouchedPieceSlidesOntoItsPlace()
     {
         GameObject piece = null, place = null;
         Engine.Build(() =>
@@ -103,7 +103,7 @@ public class BuildingTests : EngineTest
     }
 
     [Fact]
-    public void D8_PiecesChangeDepthLayerAndCollisionsByTheirTriggers()
+    public void PiecesChangeDepthLayerAndCollisionsByTheirTriggers()
     {
         GameObject block = null, zone = null, spot = null, cube = null, inner = null, lid = null, far = null, fix = null;
         Engine.Build(() =>

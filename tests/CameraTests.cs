@@ -32,7 +32,7 @@ public class CameraTests : EngineTest
     [Theory]
     [InlineData(typeof(Ortho2dCamera))]
     [InlineData(typeof(NativeOrtho2dCamera))]
-    public void V1_V2_TheCameraScrollsFollowsAndStaysInBounds(System.Type cameraType)
+    public void TheCameraScrollsFollowsAndStaysInBounds(System.Type cameraType)
     {
         Scene(cameraType);
         var moves = new System.Collections.Generic.List<Vector3>();
@@ -98,7 +98,7 @@ public class CameraTests : EngineTest
     }
 
     [Fact]
-    public void V6_TemporaryBoundsReplaceTheCamerasBoundsAndGoBack()
+    public void TemporaryBoundsReplaceTheCamerasBoundsAndGoBack()
     {
         Scene(typeof(Ortho2dCamera), showFps: false);
         TemporaryBoundsController temporary = null;
@@ -125,7 +125,7 @@ public class CameraTests : EngineTest
     }
 
     [Fact]
-    public void V3_V4_FollowCameraTransformAndParallax()
+    public void FollowCameraTransformAndParallax()
     {
         Transform target = null, follower = null, foreground = null, layer = null;
         Engine.Build(() =>
@@ -153,7 +153,7 @@ public class CameraTests : EngineTest
     }
 
     [Fact]
-    public void V5_HoldingAListedObjectMakesTheCameraFollowItsPoint()
+    public void HoldingAListedObjectMakesTheCameraFollowItsPoint()
     {
         Scene(typeof(Ortho2dCamera), right: 20, showFps: false);
         GameObject crane = null;
@@ -180,7 +180,7 @@ public class CameraTests : EngineTest
     }
 
     [Fact]
-    public void V7_TheBackButtonSitsTopLeftAndGoesBackThroughTheLoader()
+    public void TheBackButtonSitsTopLeftAndGoesBackThroughTheLoader()
     {
         GameObject button = null;
         Animation fade = null;
@@ -208,7 +208,7 @@ public class CameraTests : EngineTest
     }
 
     [Fact]
-    public void V7_InGuessTheDressModeTheBackButtonFades()
+    public void InGuessTheDressModeTheBackButtonFades()
     {
         var loaded = new System.Collections.Generic.List<string>();
         GameObject button = null;

@@ -55,7 +55,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C1_HoldingTheBodyStartsTheEngineAndATapOnTheKeyStopsIt()
+    public void HoldingTheBodyStartsTheEngineAndATapOnTheKeyStopsIt()
     {
         GameObject ladder = null;
         Truck(t =>
@@ -96,7 +96,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C1_TheStarterShakesA2DCarWithTheStartingForce()
+    public void TheStarterShakesA2DCarWithTheStartingForce()
     {
         GameObject car = null;
         Engine.Build(() =>
@@ -126,7 +126,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C1_ReleasingEarlyPlaysTheStarterStopAndKeysCrankToo()
+    public void ReleasingEarlyPlaysTheStarterStopAndKeysCrankToo()
     {
         Truck();
         Press(new Vector3(-1, 0, 0));
@@ -141,7 +141,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C1_BrakeDoorsPitchAndSpeedRules()
+    public void BrakeDoorsPitchAndSpeedRules()
     {
         Truck(t => t.rigidbody.drag = 0.5f);
         SceneMessenger.Instance.Send("brakeCar");
@@ -173,7 +173,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C1_DragFromTheCarPushesItAndAKinematicObjectFreezesIt()
+    public void DragFromTheCarPushesItAndAKinematicObjectFreezesIt()
     {
         GameObject block = null;
         int forward = 0, back = 0, slow = 0;
@@ -206,7 +206,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C2_ExhaustSmokesOnlyWhileTheEngineRuns()
+    public void ExhaustSmokesOnlyWhileTheEngineRuns()
     {
         ParticleSystem smoke = null;
         Truck(t =>
@@ -226,7 +226,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C3_WheelsTurnWithSpeedSitOnTheGroundAndDirtAndTracksFollow()
+    public void WheelsTurnWithSpeedSitOnTheGroundAndDirtAndTracksFollow()
     {
         GameObject wheel = null, holder = null, trackTemplate = null;
         ParticleSystem dirt = null;
@@ -289,7 +289,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C4_SmoothStopperSlowsTheUntouchedCarUnlessAKeyIsHeld()
+    public void SmoothStopperSlowsTheUntouchedCarUnlessAKeyIsHeld()
     {
         Truck(t => t.AddComponent<SmoothStopper>().Set("_player", t.rigidbody));
         _body.velocity = new Vector3(4, 0, 0);
@@ -311,7 +311,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C5_HornPlaysWhileHeld()
+    public void HornPlaysWhileHeld()
     {
         GameObject horn = null;
         Horn component = null;
@@ -358,7 +358,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C6_SirenTapTogglesSoundAndLights()
+    public void SirenTapTogglesSoundAndLights()
     {
         GameObject siren = null;
         tk2dSpriteAnimator animator = null;
@@ -387,7 +387,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C7_FrontLightsToggleByTapTouchOrKey()
+    public void FrontLightsToggleByTapTouchOrKey()
     {
         GameObject lights = null;
         FrontLigthController controller = null;
@@ -421,7 +421,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C8_DoorOpensAndClosesUnlessSwinging()
+    public void DoorOpensAndClosesUnlessSwinging()
     {
         GameObject door = null;
         Animation swing = null;
@@ -457,7 +457,7 @@ public class CarTests : EngineTest
     }
 
     [Fact]
-    public void C9_ShadowStaysFlatUnderItsParentOnTheFloor()
+    public void ShadowStaysFlatUnderItsParentOnTheFloor()
     {
         GameObject shadow = null;
         Truck(t =>

@@ -5,7 +5,7 @@ using Xunit;
 public class DragAttachTests : EngineTest
 {
     [Fact]
-    public void D1_OneFingerDragsATaggedBodyThroughAJointedDragger()
+    public void OneFingerDragsATaggedBodyThroughAJointedDragger()
     {
         GameObject box = null, heavy = null, pinned = null;
         EasyTouchDrag drag = null;
@@ -65,7 +65,7 @@ public class DragAttachTests : EngineTest
     }
 
     [Fact]
-    public void D2_TheDragIn2DRestoresDragAndGravity()
+    public void TheDragIn2DRestoresDragAndGravity()
     {
         GameObject ball = null, rock = null;
         EasyTouchDrag2D drag = null;
@@ -149,7 +149,7 @@ public class DragAttachTests : EngineTest
     [InlineData(typeof(FixedJointAttractor))]
     [InlineData(typeof(HingeJointAttractor))]
     [InlineData(typeof(KinematicAttractor))]
-    public void D3_AnItemReleasedOverItsSlotSlidesInAndConnects(System.Type attractorType)
+    public void AnItemReleasedOverItsSlotSlidesInAndConnects(System.Type attractorType)
     {
         Slot(attractorType);
         var attracted = _item.GetComponent<AttractedObject>();
@@ -189,7 +189,7 @@ public class DragAttachTests : EngineTest
     }
 
     [Fact]
-    public void D3_AutoAttractedJoinsWhenAPickableObjectIsTouchedInside()
+    public void AutoAttractedJoinsWhenAPickableObjectIsTouchedInside()
     {
         GameObject hook = null, handle = null, item = null;
         Engine.Build(() =>
@@ -220,7 +220,7 @@ public class DragAttachTests : EngineTest
     }
 
     [Fact]
-    public void D4_TheAttractMessageTurnsAndMovesTheObjectOntoTheAttractor()
+    public void TheAttractMessageTurnsAndMovesTheObjectOntoTheAttractor()
     {
         GameObject mouse = null, cage = null, texture = null;
         Engine.Build(() =>
@@ -269,7 +269,7 @@ public class DragAttachTests : EngineTest
 public class DragAttachTests2 : EngineTest
 {
     [Fact]
-    public void D5_AKinematicObjectLeavesItsSlotOnlyThroughAnOpenDoorAndReturnsWhenReleasedOverIt()
+    public void AKinematicObjectLeavesItsSlotOnlyThroughAnOpenDoorAndReturnsWhenReleasedOverIt()
     {
         GameObject hose = null, door = null;
         Engine.Build(() =>
@@ -315,7 +315,7 @@ public class DragAttachTests2 : EngineTest
     }
 
     [Fact]
-    public void D6_ABackingTruckPullsInItsTrailerAndJoinsIt()
+    public void ABackingTruckPullsInItsTrailerAndJoinsIt()
     {
         GameObject truck = null, hitch = null, trailer = null;
         Engine.Build(() =>
@@ -361,7 +361,7 @@ public class DragAttachTests2 : EngineTest
     }
 
     [Fact]
-    public void D6_In2DTheTrailerIsJoinedWithAHinge()
+    public void In2DTheTrailerIsJoinedWithAHinge()
     {
         GameObject truck = null, trailer = null;
         Engine.Build(() =>

@@ -8,7 +8,7 @@ public class FireTests : EngineTest
     static AudioClip Clip(string name, float seconds = 1) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false, false);
 
     [Fact]
-    public void F1_WaterOnTheFireFadesItThenItsSmoke()
+    public void WaterOnTheFireFadesItThenItsSmoke()
     {
         ParticleSystem water = null, fire = null, smoke = null;
         GameObject fireCollider = null;
@@ -85,7 +85,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F2_TheFiremanIsDraggedToHisPlaceThenControlsTheHose()
+    public void TheFiremanIsDraggedToHisPlaceThenControlsTheHose()
     {
         var seat = Fireman(out var fireman);
         var sent = new List<string>();
@@ -124,7 +124,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F3_TheHoseIsBuiltOfJointedBonesAndCurlsRoundItsCoil()
+    public void TheHoseIsBuiltOfJointedBonesAndCurlsRoundItsCoil()
     {
         HosePipe hose = null;
         Engine.Build(() =>
@@ -156,7 +156,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F4_ABurningSpriteDarkensThenSmokesHidesAndFreesTheRack()
+    public void ABurningSpriteDarkensThenSmokesHidesAndFreesTheRack()
     {
         tk2dSprite burning = null;
         ParticleSystem smoke = null;
@@ -186,7 +186,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F5_AFallingBlockSoundsByWhatItHits()
+    public void AFallingBlockSoundsByWhatItHits()
     {
         GameObject block = null, floor = null, shelf = null;
         AudioClip falling = Clip("falling"), wooden = Clip("wooden");
@@ -213,7 +213,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F6_ATapOnTheStandMovesThePumpWithItsSound()
+    public void ATapOnTheStandMovesThePumpWithItsSound()
     {
         GameObject pump = null, toucher = null, other = null;
         Engine.Build(() =>
@@ -244,7 +244,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F7_StarsFollowTheScoreAndTheFinishShowsThePopup()
+    public void StarsFollowTheScoreAndTheFinishShowsThePopup()
     {
         ScoreController score = null;
         GameObject back = null;
@@ -308,7 +308,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F7_GameTrigerReportsEnterStayAndExit()
+    public void GameTrigerReportsEnterStayAndExit()
     {
         GameObject zone = null, ball = null;
         Engine.Build(() =>
@@ -327,7 +327,7 @@ public class FireTests : EngineTest
     }
 
     [Fact]
-    public void F8_TheDogReactsToItsBoneAndTouchedObjectsAnimateWithSound()
+    public void TheDogReactsToItsBoneAndTouchedObjectsAnimateWithSound()
     {
         GameObject dog = null, bone = null, camera = null;
         AudioClip flash = Clip("flash");

@@ -57,7 +57,7 @@ public class ForParentsTests : EngineTest
     static bool Tracked(string name) => AppMetrica.Instance.Events.Any(e => e.Key == name);
 
     [Fact]
-    public void I17_TheParentsPageListsTheStoresAppsAndHandlesRatingAndSubscription()
+    public void TheParentsPageListsTheStoresAppsAndHandlesRatingAndSubscription()
     {
         var server = Server;
         Page();
@@ -108,7 +108,7 @@ public class ForParentsTests : EngineTest
     }
 
     [Fact]
-    public void I17_WithTheServerDownThePageAsksForAConnection()
+    public void WithTheServerDownThePageAsksForAConnection()
     {
         var proxy = System.Net.Http.HttpClient.DefaultProxy;
         var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

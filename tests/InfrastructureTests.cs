@@ -8,7 +8,7 @@ using Xunit;
 public class InfrastructureTests : EngineTest
 {
     [Fact]
-    public void I1_SubscriptionChangesDuringASendApplyAfterTheOutermostSend()
+    public void SubscriptionChangesDuringASendApplyAfterTheOutermostSend()
     {
         var m = SceneMessenger.Instance;
         var calls = new List<string>();
@@ -46,7 +46,7 @@ public class InfrastructureTests : EngineTest
     class Owner { public int Count; public void Handle(SceneMessage m) => Count++; }
 
     [Fact]
-    public void I2_ATapOnTheObjectSendsItsMessageOrPressesItsButton()
+    public void ATapOnTheObjectSendsItsMessageOrPressesItsButton()
     {
         GameObject sender = null, empty = null, buttonObject = null;
         Engine.Build(() =>
@@ -74,7 +74,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I3_I4_I5_MessagesToggleObjectsAndAnimatorsAndPlayAnimations()
+    public void MessagesToggleObjectsAndAnimatorsAndPlayAnimations()
     {
         GameObject actor = null;
         SendMessageActivator activator = null;
@@ -115,7 +115,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I6_MessagesChangeDrag()
+    public void MessagesChangeDrag()
     {
         Rigidbody body = null;
         Engine.Build(() =>
@@ -147,7 +147,7 @@ public class InfrastructureTests : EngineTest
     static SceneManagerControl Control => Object.FindObjectOfType<SceneManagerControl>();
 
     [Fact]
-    public void I7_SceneNavigationGoesThroughTheLoader()
+    public void SceneNavigationGoesThroughTheLoader()
     {
         Scenes();
         Engine.LoadScene("MainMenu");
@@ -187,7 +187,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I7_TheLoaderWaitsForReadyToStartAndUnloadsResourcesFirst()
+    public void TheLoaderWaitsForReadyToStartAndUnloadsResourcesFirst()
     {
         Scenes(waitForReady: true, unload: true);
         Engine.LoadScene("Start");
@@ -200,7 +200,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I8_FadeAndLoadLevelPassesThroughThePreloader()
+    public void FadeAndLoadLevelPassesThroughThePreloader()
     {
         var loaded = new List<string>();
         foreach (var name in new[] { "preloader", "Fire", "mainMenu", "Crane" })
@@ -226,7 +226,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I9_ObjectsKeptAcrossScenes()
+    public void ObjectsKeptAcrossScenes()
     {
         Engine.RegisterScene("A", () =>
         {
@@ -248,7 +248,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I10_TextsInThePlayersLanguage()
+    public void TextsInThePlayersLanguage()
     {
         Engine.SetLanguage(SystemLanguage.German);
         var german = (Localization)System.Activator.CreateInstance(typeof(Localization), true);
@@ -284,7 +284,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I11_TheBuildConfigurationLoadsOnceAndCopiesGlobalObjectsOnce()
+    public void TheBuildConfigurationLoadsOnceAndCopiesGlobalObjectsOnce()
     {
         GameObject kept = null;
         var inspector = ScriptableObject.CreateInstance<BuildConfigCollection>();
@@ -320,7 +320,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I11_SettingsRules()
+    public void SettingsRules()
     {
         var config = BuildConfigLoader.LoadConfiguration();
         Assert.Equal("x", config.Get("missing", "x"));
@@ -346,7 +346,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I12_EventsReachAppMetrica()
+    public void EventsReachAppMetrica()
     {
         var events = AppMetrica.Instance.Events;
         EventTracker.Log("Opened");
@@ -373,7 +373,7 @@ public class InfrastructureTests : EngineTest
     static bool ShowAds => (bool)typeof(AdsService).GetField("ShowAds", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 
     [Fact]
-    public void I13_AdsFollowTheMarketplaceDaysAndLocales()
+    public void AdsFollowTheMarketplaceDaysAndLocales()
     {
         ResetAds();
         AdsService ads = null;
@@ -409,7 +409,7 @@ public class InfrastructureTests : EngineTest
     }
 
     [Fact]
-    public void I13_ThePlayButtonIsSwitchedOffWithoutAds()
+    public void ThePlayButtonIsSwitchedOffWithoutAds()
     {
         ResetAds();
         AdsService.LocaleList = new List<string>();

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
 
-public class InfrastructureTests2 : EngineTest
+public class UiTests : EngineTest
 {
     /// <summary>The parental gate: a window with a question and three answers.</summary>
     static GameObject[] Gate()
@@ -30,7 +30,7 @@ public class InfrastructureTests2 : EngineTest
         answers.First(a => (a.GetComponentInChildren<TextMesh>().text == Sum().ToString()) == right);
 
     [Fact]
-    public void I14_TheCrossPromotionBannerOpensItsLinkBehindTheParentalGate()
+    public void TheCrossPromotionBannerOpensItsLinkBehindTheParentalGate()
     {
         var server = Server;
         int posts = server.Posts.Count;
@@ -66,7 +66,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I14_AServerErrorDrawsNothing()
+    public void AServerErrorDrawsNothing()
     {
         var server = Server;
         Advertisement banner = null;
@@ -127,7 +127,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I15_FirstVisitShowsTheScenesBannerThenTheCountdownRuns()
+    public void FirstVisitShowsTheScenesBannerThenTheCountdownRuns()
     {
         ViewerScene();
         Viewer();
@@ -165,7 +165,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I15_TheRatingViewOpensTheStorePageAndABuyerSeesNoBanner()
+    public void TheRatingViewOpensTheStorePageAndABuyerSeesNoBanner()
     {
         ViewerScene();
         PlayerPrefs.SetInt("purchased", 1);
@@ -189,7 +189,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I16_TheCatalogueLaysOutItsCategoriesAndBanners()
+    public void TheCatalogueLaysOutItsCategoriesAndBanners()
     {
         Marketplace.CheckLoad(() => { });
         GameObject root = null;
@@ -225,7 +225,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I18_TheDeveloperPanelIsRemovedOutsideDevelopmentBuilds()
+    public void TheDeveloperPanelIsRemovedOutsideDevelopmentBuilds()
     {
         Engine.Build(() => DevPanel());
         Engine.Step(2);
@@ -270,7 +270,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I18_TheDeveloperPanelSwitchesPlatformAndLanguageAndReloads()
+    public void TheDeveloperPanelSwitchesPlatformAndLanguageAndReloads()
     {
         BuildConfigLoader.LoadUserSettings().DevelopmentBuild = true;
         tk2dSpriteCollectionData collection = null;
@@ -327,7 +327,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I19_TheFullVersionButtonIsLaidOutAroundItsCaption()
+    public void TheFullVersionButtonIsLaidOutAroundItsCaption()
     {
         GameObject button = null, text = null, bar = null, left = null, right = null;
         Engine.RegisterScene("MainMenu", () =>
@@ -360,7 +360,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I20_WritePropertyWritesNameAndValue()
+    public void WritePropertyWritesNameAndValue()
     {
         var writer = new LitJson.JsonWriter();
         writer.WriteObjectStart();
@@ -373,7 +373,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I21_TheDelayedPopupCompletesAfterItsDelayUnlessHidden()
+    public void TheDelayedPopupCompletesAfterItsDelayUnlessHidden()
     {
         DelayMessageView view = null, beside = null;
         Engine.Build(() =>
@@ -421,7 +421,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I22_ProgressBarFillsInStepsAndIsFullWhenDisabled()
+    public void ProgressBarFillsInStepsAndIsFullWhenDisabled()
     {
         tk2dUIProgressBar bar = null;
         Engine.Build(() => bar = Obj("Bar", default, typeof(tk2dUIProgressBar), typeof(ProgressBar)).GetComponent<tk2dUIProgressBar>());
@@ -435,7 +435,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I23_TheHintAnimationAppliesTheSpriteTheMessageCarried()
+    public void TheHintAnimationAppliesTheSpriteTheMessageCarried()
     {
         tk2dSprite sprite = null;
         Engine.Build(() =>
@@ -456,7 +456,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I24_TheHelpingHandRepeatsUntilTheEngineStartsAndIsRemembered()
+    public void TheHelpingHandRepeatsUntilTheEngineStartsAndIsRemembered()
     {
         GameObject hand = null;
         Animation handAnimation = null;
@@ -490,7 +490,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I24_TheProgressHandIsShownOnceOnly()
+    public void TheProgressHandIsShownOnceOnly()
     {
         GameObject hand = null;
         tk2dAnimatedSprite progress = null;
@@ -521,7 +521,7 @@ public class InfrastructureTests2 : EngineTest
     }
 
     [Fact]
-    public void I25_Tk2dHelpers()
+    public void Tk2dHelpers()
     {
         tk2dSprite sprite = null;
         tk2dTextMesh text = null;
